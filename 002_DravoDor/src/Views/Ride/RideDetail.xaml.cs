@@ -1,0 +1,84 @@
+using DravoDor.Services;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using DravoDor;
+using DravoDor.Models;
+using FFImageLoading.Forms;
+using System;
+
+namespace DravoDor.Views.Ride
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class RideDetail : ContentPage
+    {
+
+        private MyRidesViewModel vm;
+        public string RideId { get; set; }
+
+        public RideDetail(MyRidesViewModel vmd, MyRideDetail mRideDetail, string mTitle="" , bool showBar = true, bool showClose = false)
+        {
+            InitializeComponent();
+            
+            BindingContext = vm = vmd;
+
+            vm.CurrentRideDetail = mRideDetail;
+
+
+            if (mTitle != "")
+                Title = mTitle;
+
+            if (!showBar)
+            {
+                NavigationPage.SetHasNavigationBar(this, false);
+            }
+
+            // Toolbar items appear in the navigation bar, so without the bar there is no Cancel
+            // button.
+            if (showClose && showBar)
+            {
+                var cancelButton = new ToolbarItem
+                {
+                    Text = "Cancel",
+                    Command = new Command(async () =>
+                    {
+
+                        // Assumes the page was pushed modally.
+                        await Navigation.PopModalAsync();
+                    })
+                };
+
+                ToolbarItems.Add(cancelButton);
+                if (Device.OS != TargetPlatform.iOS)
+                    cancelButton.Icon = "toolbar_close.png";
+            }
+        }
+
+        protected override void OnAppearing()
+        {
+            // Subscribed here and removed in OnDisappearing, so showing the page again does not
+            // add a second handler and the view model does not keep holding this page.
+            vm.PropertyChanged += Vm_PropertyChanged;
+            // Reloads the route on every appearance, keyed by the orderno of the ride set in the
+            // constructor.
+            vm.LoadRideRouteCommand.Execute(vm.CurrentRideDetail.orderno);
+            base.OnAppearing();
+        }
+
+        private void Vm_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
+        {
+               
+        }
+
+        protected override void OnDisappearing()
+        {
+            vm.PropertyChanged -= Vm_PropertyChanged;
+            base.OnDisappearing();
+        }
+
+        async void sp()
+        {
+            await Navigation.PopModalAsync();
+        }
+
+    }
+}
