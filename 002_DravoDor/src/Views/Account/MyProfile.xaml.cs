@@ -2,11 +2,6 @@ using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DravoDor.ViewModels;
-using DravoDor.Helpers;
-using DravoDor.Views.Maintenance;
-using DravoDor.Views.POI;
-using DravoDor.Services.RestAPI;
-using DravoDor.Views.Product;
 
 namespace DravoDor.Views.Account
 {

@@ -13,7 +13,6 @@ using DravoDor.UI.Models;
 using DravoDor.UI.Views.Web;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
-using ZXing.Mobile;
 using System.Net.NetworkInformation;
 using DravoDor.ViewModels;
 using Xamarin.Forms.Maps;

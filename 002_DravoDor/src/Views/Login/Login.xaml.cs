@@ -1,5 +1,4 @@
 using System;
-using DravoDor.BLL;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

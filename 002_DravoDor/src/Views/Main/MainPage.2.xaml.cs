@@ -5,10 +5,7 @@ using CarouselView.FormsPlugin.Abstractions;
 using FFImageLoading.Forms;
 using FormsToolkit;
 using DravoDor.Controls;
-using DravoDor.ViewModels.Main;
 using DravoDor.Views.Login;
-using DravoDor.Views.RideHistory;
-using DravoDor.Views.Station;
 using Newtonsoft.Json;
 using XamEffects;
 using Xamarin.Forms;
@@ -29,29 +26,6 @@ namespace DravoDor.Views.Main
         private CheckBox chkLP;
         private CarouselViewControl AllResults;
         private BorderView btnMenu;
-
-        public MainPage()
-        {
-            InitializeComponent();
-
-            BindingContext = new MainViewModel();
-
-            // The StationsUpdated handler writes to customMap, which exists only after
-            // InitializeComponent has run, so this subscription must stay after it.
-            MBindingContext.PropertyChanged += MBindingContext_PropertyChanged;
-            MBindingContext.StationsUpdated += MBindingContext_StationsUpdated;
-        }
-
-        private void MBindingContext_StationsUpdated(object sender, EventArgs e)
-        {
-            // Replaces the map's whole pin set on every update rather than merging into it.
-            customMap.CustomPins = MBindingContext.CustomPins;
-        }
-
-        void MBindingContext_PropertyChanged(object sender, PropertyChangedEventArgs e)
-        {
-            
-        }
 
         private static string AndroidFont(string font)
         {
@@ -802,7 +776,7 @@ namespace DravoDor.Views.Main
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 VerticalOptions = LayoutOptions.FillAndExpand,
                 ShowIndicators = true,
-                ItemTemplate = new DataTemplate(CreateTutorialItem)
+                ItemTemplate = CreateInstructionTemplate()
             };
             tutorialFrame.Content = AllResults;
             mainGrid.Children.Add(tutorialFrame);

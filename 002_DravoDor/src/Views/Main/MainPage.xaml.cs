@@ -13,7 +13,7 @@ using Xamarin.Forms.Maps;
 using Xamarin.Forms.Xaml;
 
 namespace DravoDor.Views.Main
-{    [XamlCompilation(XamlCompilationOptions.Compile)]
+{
     public partial class MainPage : ContentPage
     {
         /// <summary>

@@ -685,7 +685,7 @@ namespace DravoDor.Views.Main
                     if (response.IsSuccessStatusCode)
                     {
                         var content = await response.Content.ReadAsStringAsync();
-                        StationInfo jsonData = JsonConvert.DeserializeObject<StationInfo>(content);
+                        DravoDor.Models.StationInfo jsonData = JsonConvert.DeserializeObject<DravoDor.Models.StationInfo>(content);
                         if (jsonData.code == "0")
                         {
                             AllStations = jsonData.resdata;

@@ -1,6 +1,5 @@
 using System;
 using FormsToolkit;
-using DravoDor.Helpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

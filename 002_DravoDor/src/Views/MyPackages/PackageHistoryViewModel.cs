@@ -5,7 +5,6 @@ using Xamarin.Forms;
 using DravoDor.Models;
 using System.Threading.Tasks;
 using System.Net.Http;
-using DravoDor.Enum;
 using Newtonsoft.Json;
 using DravoDor.Helper;
 using System.Collections.ObjectModel;
@@ -17,7 +16,7 @@ namespace DravoDor.Views.MyPackages
 
         ICommand loadPostCommand;
         bool _CanBuyPackage = true;
-        public ObservableCollection<PackageDetail> allPackages = null;
+        public ObservableCollection<DravoDor.Models.PackageDetail> allPackages = null;
 
         public PackageHistoryViewModel(INavigation n) : base(n)
         {
@@ -50,7 +49,7 @@ namespace DravoDor.Views.MyPackages
             }
         }
 
-        public ObservableCollection<PackageDetail> AllPackages
+        public ObservableCollection<DravoDor.Models.PackageDetail> AllPackages
         {
             get { return allPackages; }
             set

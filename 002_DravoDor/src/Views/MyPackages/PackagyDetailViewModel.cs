@@ -7,10 +7,8 @@ using FormsToolkit;
 using DravoDor.Controls;
 using DravoDor.Helper;
 using DravoDor.Models;
-using DravoDor.Resx;
 using DravoDor.ViewModels;
 using DravoDor.Views.Ride;
-using DravoDor.Views.Shop;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 
@@ -25,7 +23,7 @@ namespace DravoDor.Views.MyPackages
         public string IsActive { get; set; }
         public string PackageId { set; get; }
         bool _CanClear = false; public bool CanClear { get { return _CanClear; } set { SetProperty(ref _CanClear, value); } }
-        public PackageDetail myPackage = null; public PackageDetail MyPackage { get { return myPackage; } set { SetProperty(ref myPackage, value); } }
+        public DravoDor.Models.PackageDetail myPackage = null; public DravoDor.Models.PackageDetail MyPackage { get { return myPackage; } set { SetProperty(ref myPackage, value); } }
 
 
         ICommand loadPostCommand;

@@ -1259,7 +1259,7 @@ namespace DravoDor.Views.Packages
                                 
                                 SelectedPromoCodePackageId = PromoCodePackageDetail.id;
 
-                                PromoCodeDetail Promocode = new PromoCodeDetail(this, "ElneTor PromoCode", true, false);
+                                DravoDor.UI.Views.Packages.PromoCodeDetail Promocode = new DravoDor.UI.Views.Packages.PromoCodeDetail(this, "ElneTor PromoCode", true, false);
                                 await Navigation.PushAsync(Promocode);
 
                             }
@@ -1716,8 +1716,8 @@ namespace DravoDor.Views.Packages
                     { 
                         hasPromoCode = false;
 
-                        Terms Packageterms = new Terms(this, "ElneTor Terms", "PackageTerms", "https://api.bikeshare.example/public/packageagreement.html", true, true);
-                        await Navigation.PushAsync(Packageterms);
+                        Terms Packageterms2 = new Terms(this, "ElneTor Terms", "PackageTerms", "https://api.bikeshare.example/public/packageagreement.html", true, true);
+                        await Navigation.PushAsync(Packageterms2);
 
                     }
 

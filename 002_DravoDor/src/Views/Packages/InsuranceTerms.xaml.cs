@@ -1,9 +1,5 @@
-using DravoDor.Behaviors;
-using DravoDor.Common;
 using DravoDor.Controls;
-using DravoDor.Interfaces;
 using DravoDor.Models;
-using DravoDor.Plugins;
 using DravoDor.Views;
 using System;
 using Xamarin.Forms;

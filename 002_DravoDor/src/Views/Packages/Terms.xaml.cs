@@ -1,5 +1,4 @@
 using System;
-using DravoDor.Helpers;
 using DravoDor.Services;
 using DravoDor.ViewModels;
 using Xamarin.Forms;

@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DravoDor.Web_API_Service;
 using DravoDor.Views.Main;
 
 namespace DravoDor.Views.Startup

@@ -1,6 +1,5 @@
 using System;
 using System.Net.Http;
-using DravoDor.Extensions;
 using DravoDor.Models;
 using DravoDor.Views.Login;
 using Xamarin.Forms;

@@ -5,11 +5,9 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Xamarin.Forms;
 using DravoDor.ViewModels;
-using DravoDor.Helper.Services;
 using DravoDor.Models;
 using System.Windows.Input;
 using FormsToolkit;
-using DravoDor.Views.Menu;
 using DravoDor.Services;
 using Plugin.Media.Abstractions;
 

@@ -3,14 +3,10 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
-using DravoDor.Web_API_Service;
 using FormsToolkit;
 using DravoDor.ViewModels;
 using DravoDor.Views.Main;
-using DravoDor.Views.Routes;
 using DravoDor.Helper;
-using DravoDor.Views.Shared;
-using DravoDor.CustomControl;
 
 namespace DravoDor.Views.Unlock
 {

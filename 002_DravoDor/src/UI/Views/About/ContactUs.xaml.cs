@@ -1,7 +1,6 @@
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using static DravoDor.UI.Services.ViewModelBase;
 using DravoDor.UI.ViewModels;
 using DravoDor.UI.Models;
 

@@ -1,4 +1,3 @@
-using DravoDor.UI.ViewModels.Account;
 using DravoDor.UI.Models;
 using System;
 using Xamarin.Forms;

@@ -1,9 +1,7 @@
 using System;
-using DravoDor.UI.Enums;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using DravoDor.UI.Controls;
-using DravoDor.UI.Managers;
 
 namespace DravoDor.UI.Views.Account
 {

@@ -3,7 +3,6 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using FFImageLoading;
 using Xamarin.Forms;
 using FormsToolkit;
 using System;
@@ -11,8 +10,6 @@ using DravoDor.Services;
 using DravoDor.UI.Models;
 using DravoDor.ViewModels;
 using DravoDor.Controls;
-using DravoDor.Views.Update;
-using DravoDor.Views.Sponsor;
 
 namespace DravoDor.UI.Views.Account
 {

@@ -1,4 +1,3 @@
-using DravoDor.UI.ViewModel.Profile;
 using System;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;

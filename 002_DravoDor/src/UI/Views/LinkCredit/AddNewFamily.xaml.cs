@@ -1,12 +1,7 @@
-using DravoDor.UI.Model;
-using DravoDor.UI.Services;
-using DravoDor.UI.Services.Connections;
 using System;
 using MvvmHelpers;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using DravoDor.UI.Views.Payments;
-using DravoDor.UI.Services.Data;
 
 using Newtonsoft.Json;
 

@@ -1,5 +1,4 @@
 using System;
-using DravoDor.UI.ViewModels.TopUp;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

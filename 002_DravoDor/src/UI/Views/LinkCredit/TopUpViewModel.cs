@@ -1,6 +1,5 @@
 using System;
 using FormsToolkit;
-using DravoDor.UI.Helper;
 using DravoDor.UI.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
@@ -17,7 +16,6 @@ using CarouselView.FormsPlugin.Abstractions;
 using DravoDor.UI.Controls;
 using DravoDor.Models;
 using DravoDor.Controls;
-using DravoDor.UI.Data;
 
 namespace DravoDor.UI.Views.LinkCredit
 {
@@ -117,7 +115,7 @@ namespace DravoDor.UI.Views.LinkCredit
                             var clientToken = jsonData.resdata.clientToken;
                             if (clientToken == "")
                             {
-                                MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageName.Alert, new MessagingServiceAlert
+                                MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageKeys.Message, new MessagingServiceAlert
                                 {
                                     Title = "Package Purchase",
                                     Message = "Error Purchasing Package: " + "Code 18082. Please contact Elnetor for more information.",
@@ -145,7 +143,7 @@ namespace DravoDor.UI.Views.LinkCredit
                         }
                         else
                         {
-                            MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageName.Alert, new MessagingServiceAlert
+                            MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageKeys.Message, new MessagingServiceAlert
                             {
                                 Title = "Package Purchase",
                                 Message = "Error Purchasing Package: " + jsonData.msg,
@@ -157,7 +155,7 @@ namespace DravoDor.UI.Views.LinkCredit
                 catch (Exception Hex)
                 {
                     Exception ex = Hex.GetBaseException();
-                    MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageName.Alert, new MessagingServiceAlert
+                    MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageKeys.Message, new MessagingServiceAlert
                     {
                         Title = "Package Purchase",
                         Message = "There is error retriving Payment info. Please contact ElneTor for more info.",
@@ -216,7 +214,7 @@ namespace DravoDor.UI.Views.LinkCredit
                         var jsonData = JsonConvert.DeserializeObject<PackagePurchaseInfo>(content);
                         if (jsonData.code == "0")
                         {
-                            MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageName.Alert, new MessagingServiceAlert
+                            MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageKeys.Message, new MessagingServiceAlert
                             {
                                 Title = "Topup Purchase",
                                 Message = "Success. Thank you for topping up LinkCredit",
@@ -230,7 +228,7 @@ namespace DravoDor.UI.Views.LinkCredit
                         }
                         else
                         {
-                            MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageName.Alert, new MessagingServiceAlert
+                            MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageKeys.Message, new MessagingServiceAlert
                             {
                                 Title = "Topup Purchase",
                                 Message = "Error topping up credit: " + jsonData.msg,
@@ -294,7 +292,7 @@ namespace DravoDor.UI.Views.LinkCredit
                             var StripeCustomerId = jsonData.resdata.clientToken;
                             if (StripeCustomerId == "")
                             {
-                                MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageName.Alert, new MessagingServiceAlert
+                                MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageKeys.Message, new MessagingServiceAlert
                                 {
                                     Title = "Package Purchase",
                                     Message = "Error Purchasing Package: " + "Code 18082. Please contact Elnetor for more information.",
@@ -310,7 +308,7 @@ namespace DravoDor.UI.Views.LinkCredit
                         }
                         else
                         {
-                            MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageName.Alert, new MessagingServiceAlert
+                            MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageKeys.Message, new MessagingServiceAlert
                             {
                                 Title = "Package Purchase",
                                 Message = "Error Purchasing Package: " + jsonData.msg,
@@ -322,7 +320,7 @@ namespace DravoDor.UI.Views.LinkCredit
                 catch (Exception Hex)
                 {
                     Exception ex = Hex.GetBaseException();
-                    MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageName.Alert, new MessagingServiceAlert
+                    MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageKeys.Message, new MessagingServiceAlert
                     {
                         Title = "Package Purchase",
                         Message = "There is error retriving Payment info. Please contact ElneTor for more info.",
@@ -376,7 +374,7 @@ namespace DravoDor.UI.Views.LinkCredit
                             var clientToken = jsonData.resdata.clientToken;
                             if (clientToken == "")
                             {
-                                MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageName.Alert, new MessagingServiceAlert
+                                MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageKeys.Message, new MessagingServiceAlert
                                 {
                                     Title = "Package Purchase",
                                     Message = "Error Purchasing Package: " + "Code 18082. Please contact Elnetor for more information.",
@@ -407,7 +405,7 @@ namespace DravoDor.UI.Views.LinkCredit
                         }
                         else
                         {
-                            MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageName.Alert, new MessagingServiceAlert
+                            MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageKeys.Message, new MessagingServiceAlert
                             {
                                 Title = "Package Purchase",
                                 Message = "Error Purchasing Package: " + jsonData.msg,
@@ -419,7 +417,7 @@ namespace DravoDor.UI.Views.LinkCredit
                 catch (Exception Hex)
                 {
                     Exception ex = Hex.GetBaseException();
-                    MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageName.Alert, new MessagingServiceAlert
+                    MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageKeys.Message, new MessagingServiceAlert
                     {
                         Title = "Package Purchase",
                         Message = "There is error retriving Payment info. Please contact ElneTor for more info.",
@@ -552,7 +550,7 @@ namespace DravoDor.UI.Views.LinkCredit
 
         private void PerformBuyCredit(string Amount)
         {
-            MessagingService.Current.SendMessage<MessagingServiceQuestion>(MessageName.Question, new MessagingServiceQuestion
+            MessagingService.Current.SendMessage<MessagingServiceQuestion>(MessageKeys.Question, new MessagingServiceQuestion
             {
                 Title = "Confirm",
                 Question = "Confirmed Topup RM"
@@ -572,7 +570,7 @@ namespace DravoDor.UI.Views.LinkCredit
                         }
                         else
                         {
-                            MessagingService.Current.SendMessage(MessageName.Choice, new MessagingServiceChoice
+                            MessagingService.Current.SendMessage(MessageKeys.Choice, new MessagingServiceChoice
                             {
                                 Title = "Please select Payment Method",
                                 Items = new string[] { "Credit/Debit Card ", "FPX (Malaysia Local Bank)" },

@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Forms.PlatformConfiguration;
 using Xamarin.Forms.PlatformConfiguration.iOSSpecific;
-using DravoDor.UI.Helpers;
 using DravoDor.UI.Models;
 using System.Collections.ObjectModel;
 using System.Globalization;
@@ -29,7 +28,7 @@ namespace DravoDor.UI.Views.LinkPrivileges
             if (mTitle != "") Title = mTitle;
             if (!showBar)
             {
-                NavigationPage.SetHasNavigationBar(this, false);
+                Xamarin.Forms.NavigationPage.SetHasNavigationBar(this, false);
             }
 
             // Toolbar items need a navigation bar, so Cancel is only added when one is shown.

@@ -4,7 +4,6 @@ using System.Windows.Input;
 using DravoDor.Helper;
 using DravoDor.Models;
 using DravoDor.UI.Models;
-using DravoDor.UI.Views.CreditPackage;
 using DravoDor.ViewModels;
 using Newtonsoft.Json;
 using Xamarin.Forms;

@@ -1,10 +1,8 @@
 using System;
 using Xamarin.Forms;
-using DravoDor.Models.Item;
 using DravoDor.Models;
 using DravoDor.ViewModels;
 using System.Collections.ObjectModel;
-using DravoDor.UI.Views.Map;
 using Xamarin.Essentials;
 using System.Net.Http;
 using Newtonsoft.Json;

@@ -1,0 +1,7 @@
+namespace DravoDor.Interface
+{
+	public class BTCardResult
+	{
+		public string PaymentNouce { get; set; }
+	}
+}
