@@ -101,6 +101,15 @@ namespace Xamarin.Forms.Platform.Android
             MessagingCenter.Subscribe<Page, ActionSheetArguments>(typeof(Platform), Page.ActionSheetSignalName, (page, a) =>
                 Current.Open(a.Title, null, new[] { a.Destruction }.Concat(a.Buttons ?? new string[0]).Concat(new[] { a.Cancel })
                     .Where(b => b != null).ToArray(), a.SetResult));
+            // A new main page replaces everything on screen, modal pages included, as on Android.
+            application.PropertyChanged += (s, e) =>
+            {
+                if (e.PropertyName == nameof(Application.MainPage))
+                {
+                    modals.Clear();
+                    Refresh();
+                }
+            };
             Looper.MainLooper.Ran += Refresh;
         }
 

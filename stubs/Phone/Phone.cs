@@ -19,7 +19,7 @@ using Platform = Xamarin.Forms.Platform.Android.Platform;
 
 namespace Phone
 {
-    public sealed class Phone : IDisposable, IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
+    public sealed partial class Phone : IDisposable, IObserver<DiagnosticListener>, IObserver<KeyValuePair<string, object>>
     {
         readonly Looper looper;
         readonly TextWriter log;
@@ -37,6 +37,8 @@ namespace Phone
             Directory.CreateDirectory(dataDirectory);
             Plugin.Settings.CrossSettings.FilePath = Path.Combine(dataDirectory, "preferences.json");
             FormsToolkit.MessagingService.Reset();
+            if (serverUrl != null)
+                DravoDor.Helper.Settings.ServerUrl = serverUrl.TrimEnd('/');
             listening = DiagnosticListener.AllListeners.Subscribe(this);
             Android.Content.Context.ActivityStarted += Show;
             looper = Looper.PrepareMainLooper();
@@ -91,6 +93,19 @@ namespace Phone
                     case "back":
                         Back();
                         break;
+                    case "scan":
+                        var scanner = Platform.Current.Shown.LastOrDefault()?.Descendants().OfType<ZXing.Net.Mobile.Forms.ZXingScannerView>().FirstOrDefault(v => v.IsVisible);
+                        if (scanner == null || !scanner.RaiseScanResult(new ZXing.Result(rest, null, null, ZXing.BarcodeFormat.QR_CODE)))
+                            error = "no camera is scanning";
+                        break;
+                    case "photo":
+                        if (!Plugin.Media.CrossMedia.IsWaiting)
+                            error = "no camera or gallery is open";
+                        else if (!File.Exists(rest))
+                            error = "no file " + rest;
+                        else
+                            Plugin.Media.CrossMedia.Deliver(rest);
+                        break;
                     case "wait":
                         break;
                     default:
@@ -109,6 +124,8 @@ namespace Phone
             var dialog = Platform.Current.Dialogs.LastOrDefault();
             if (dialog != null)
                 dialog.Answer(dialog.Buttons.Last());
+            else if (Plugin.Media.CrossMedia.IsWaiting)
+                Plugin.Media.CrossMedia.Cancel();
             else if (!Platform.Current.SendBackButtonPressed())
             {
                 Closed = true;
@@ -172,6 +189,8 @@ namespace Phone
             foreach (var item in page.ToolbarItems)
                 text.AppendLine(Number("toolbar", _ => ((IMenuItemController)item).Activate()) + " " + (item.Text ?? (item.IconImageSource as FileImageSource)?.File));
             Walk(page, text, 0);
+            if (Plugin.Media.CrossMedia.IsWaiting)
+                text.AppendLine("camera: waiting for a photo (photo PATH, or back)");
             foreach (var dialog in Platform.Current.Dialogs)
             {
                 text.AppendLine("-- " + dialog.Title + " --");
@@ -225,6 +244,9 @@ namespace Phone
                     return;
                 case CheckBox cb:
                     text.AppendLine(pad + Number("tap", _ => ((IElementController)cb).SetValueFromRenderer(CheckBox.IsCheckedProperty, !cb.IsChecked)) + " checkbox " + (cb.IsChecked ? "[x]" : "[ ]"));
+                    return;
+                case ZXing.Net.Mobile.Forms.ZXingScannerView scanner:
+                    text.AppendLine(pad + "camera: " + (scanner.IsScanning && scanner.IsAnalyzing ? "scanning (scan TEXT)" : "off"));
                     return;
                 case ActivityIndicator ai:
                     if (ai.IsRunning)

@@ -48,6 +48,12 @@ namespace DravoDor.Helper
         /// </summary>
         public static Settings Current => settings ?? (settings = new Settings());
 
+        /// <summary>
+        /// The backend's address, which every server call and web page of the app starts with.
+        /// Static, so Clear at logout keeps it.
+        /// </summary>
+        public static string ServerUrl { get; set; } = "http://127.0.0.1:5080";
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
@@ -533,7 +539,7 @@ namespace DravoDor.Helper
                     client.MaxResponseContentBufferSize = 256000;
 
                     // The format string has no placeholder, so the URI is the literal text.
-                    var uri = new Uri(string.Format("https://rides.example/public/resid" , string.Empty));
+                    var uri = new Uri(string.Format(Settings.ServerUrl + "/public/resid" , string.Empty));
 
 
 
@@ -605,7 +611,7 @@ namespace DravoDor.Helper
                     HttpClient client = new HttpClient();
                     client.MaxResponseContentBufferSize = 256000;
 
-                    var uri = new Uri(string.Format("https://rides.example/public/ridelocation", string.Empty));
+                    var uri = new Uri(string.Format(Settings.ServerUrl + "/public/ridelocation", string.Empty));
 
 
 
@@ -681,7 +687,7 @@ namespace DravoDor.Helper
                  // Every check waits 200 ms before building the request.
                  await Task.Delay(200);
 
-                var uri = new Uri(string.Format("https://members.example/api/member/hasActiveRide", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/member/hasActiveRide", string.Empty));
 
 
                 // All fields but reqdata are fixed strings. reqdata is JSON built by concatenation
@@ -780,7 +786,7 @@ namespace DravoDor.Helper
                     HttpClient client = new HttpClient();
                     client.MaxResponseContentBufferSize = 256000;
 
-                    var uri = new Uri(string.Format("https://rides.example/public/newride", string.Empty));
+                    var uri = new Uri(string.Format(Settings.ServerUrl + "/public/newride", string.Empty));
 
 
 
@@ -857,7 +863,7 @@ namespace DravoDor.Helper
                     HttpClient client = new HttpClient();
                     client.MaxResponseContentBufferSize = 256000;
 
-                    var uri = new Uri(string.Format("https://rides.example/public/completeride", string.Empty));
+                    var uri = new Uri(string.Format(Settings.ServerUrl + "/public/completeride", string.Empty));
 
 
 

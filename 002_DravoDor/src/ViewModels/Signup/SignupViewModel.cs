@@ -93,7 +93,7 @@ namespace DravoDor.ViewModels.Signup
                 client.MaxResponseContentBufferSize = 256000;
 
                 await Task.Delay(200);
-                Uri uri = new Uri(string.Format($"https://api.bikeshare.example/api/member/register", string.Empty));
+                Uri uri = new Uri(string.Format(Settings.ServerUrl + $"/api/member/register", string.Empty));
 
                 var contentPost = new FormUrlEncodedContent(new[]
                {
@@ -211,7 +211,7 @@ namespace DravoDor.ViewModels.Signup
                     break;
 
                 case "Terms":
-                    var Terms = new ElneTorNavigationPage(new BrowserPage("Terms & Conditions", "http://api.bikeshare.example/public/packageagreement.html"));
+                    var Terms = new ElneTorNavigationPage(new BrowserPage("Terms & Conditions", Settings.ServerUrl + "/public/packageagreement.html"));
                     await Navigation.PushModalAsync(Terms);
                     break;
 

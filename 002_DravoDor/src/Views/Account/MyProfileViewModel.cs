@@ -70,7 +70,7 @@ namespace DravoDor.Views.Account
 
                 // The format string has no placeholder, so string.Empty is ignored and the address
                 // is used as written.
-                var uri = new Uri(string.Format("https://api.rideshare.example/api/member/profile", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/member/profile", string.Empty));
                 var contentPost = new System.Net.Http.FormUrlEncodedContent(new[] 
                     {
                         new System.Collections.Generic.KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -198,7 +198,7 @@ namespace DravoDor.Views.Account
 
                 await Task.Delay(200);
 
-                var uri = new Uri(string.Format("https://api.rideshare.example/api/member/familyPlan", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/member/familyPlan", string.Empty));
                 var contentPost = new System.Net.Http.FormUrlEncodedContent(new[] 
                     {
                         new System.Collections.Generic.KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),

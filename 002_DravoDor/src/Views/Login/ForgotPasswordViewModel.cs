@@ -48,7 +48,7 @@ namespace DravoDor.Views.Login
                 client.MaxResponseContentBufferSize = 256000;
                 await Task.Delay(200);
 
-                Uri uri = new Uri(string.Format("https://portal.example/api/member/sendResetPwdCodeEmail", string.Empty));
+                Uri uri = new Uri(string.Format(Helper.Settings.ServerUrl + "/api/member/sendResetPwdCodeEmail", string.Empty));
                 var contentPost = new FormUrlEncodedContent(new[]
                 {
                     new KeyValuePair<string, string>("pid", "YOUR_PID"),
@@ -113,7 +113,7 @@ namespace DravoDor.Views.Login
             switch (id)
             {
                 case "Terms":
-                    ElneTorNavigationPage Terms = new ElneTorNavigationPage(new BrowserPage("Terms & Conditions", "http://portal.example/public/packageagreement.html"));
+                    ElneTorNavigationPage Terms = new ElneTorNavigationPage(new BrowserPage("Terms & Conditions", Helper.Settings.ServerUrl + "/public/packageagreement.html"));
                     await Navigation.PushModalAsync(Terms);
                     break;
                 case "Reset":

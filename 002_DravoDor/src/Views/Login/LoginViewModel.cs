@@ -52,7 +52,7 @@ namespace DravoDor.Views.Login
                 client.MaxResponseContentBufferSize = 256000;
 
                 await Task.Delay(200);
-                Uri uri = new Uri(string.Format($"https://api.bikeshare.example/api/member/login", string.Empty));
+                Uri uri = new Uri(string.Format(Settings.ServerUrl + $"/api/member/login", string.Empty));
 
                 var contentPost = new FormUrlEncodedContent(new[]
                {
@@ -180,7 +180,7 @@ namespace DravoDor.Views.Login
                 client.MaxResponseContentBufferSize = 256000;
 
                 await Task.Delay(200);
-                Uri uri = new Uri(string.Format($"https://api.bikeshare.example/api/member/profile", string.Empty));
+                Uri uri = new Uri(string.Format(Settings.ServerUrl + $"/api/member/profile", string.Empty));
 
                 var contentPost = new FormUrlEncodedContent(new[]
                {
@@ -299,7 +299,7 @@ namespace DravoDor.Views.Login
                     break;
 
                 case "Terms":
-                    var Terms = new ElneTorNavigationPage(new BrowserPage("Terms & Conditions", "http://api.bikeshare.example/public/packageagreement.html"));
+                    var Terms = new ElneTorNavigationPage(new BrowserPage("Terms & Conditions", Settings.ServerUrl + "/public/packageagreement.html"));
                     await Navigation.PushModalAsync(Terms);
                     break;
 

@@ -362,7 +362,7 @@ namespace DravoDor.Views.Main
                 await Task.Delay(200);
 
 
-                Uri uri = new Uri(string.Format("https://es.cycleshare.example/api/member/profile", string.Empty));
+                Uri uri = new Uri(string.Format(Settings.ServerUrl + "/api/member/profile", string.Empty));
                 var contentPost = new FormUrlEncodedContent(new[]
                 {
                     new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -453,7 +453,7 @@ namespace DravoDor.Views.Main
                 await Task.Delay(200);
 
 
-                Uri uri = new Uri(string.Format("https://es.cycleshare.example/api/member/hasActivePackageDetail", string.Empty));
+                Uri uri = new Uri(string.Format(Settings.ServerUrl + "/api/member/hasActivePackageDetail", string.Empty));
                 var contentPost = new FormUrlEncodedContent(new[]
                 {
                     new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -585,7 +585,7 @@ namespace DravoDor.Views.Main
                 await Task.Delay(200);
 
 
-                Uri uri = new Uri(string.Format("https://es.cycleshare.example/api/member/hasActiveRide", string.Empty));
+                Uri uri = new Uri(string.Format(Settings.ServerUrl + "/api/member/hasActiveRide", string.Empty));
                 var contentPost = new FormUrlEncodedContent(new[]
                 {
                     new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -669,7 +669,7 @@ namespace DravoDor.Views.Main
                 await Task.Delay(200);
 
 
-                Uri uri = new Uri(string.Format("http://es.cycleshare.example/website/ride/StationList", string.Empty));
+                Uri uri = new Uri(string.Format(Settings.ServerUrl + "/website/ride/StationList", string.Empty));
                 var contentPost = new FormUrlEncodedContent(new[]
                 {
                     new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -723,7 +723,7 @@ namespace DravoDor.Views.Main
 
                 await Task.Delay(200);
 
-                Uri uri = new Uri(string.Format("http://portal.cycleshare.example/public/linkprivileges", string.Empty));
+                Uri uri = new Uri(string.Format(Settings.ServerUrl + "/public/linkprivileges", string.Empty));
                 try
                 {
                     HttpResponseMessage response = await client.GetAsync(uri);
@@ -773,7 +773,7 @@ namespace DravoDor.Views.Main
                 await Task.Delay(200);
 
 
-                Uri uri = new Uri(string.Format("https://es.cycleshare.example/api/ride/voice", string.Empty));
+                Uri uri = new Uri(string.Format(Settings.ServerUrl + "/api/ride/voice", string.Empty));
                 var contentPost = new FormUrlEncodedContent(new[]
                 {
                     new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -836,7 +836,7 @@ namespace DravoDor.Views.Main
                 await Task.Delay(200);
 
 
-                Uri uri = new Uri(string.Format("http://portal.cycleshare.example/public/ad", string.Empty));
+                Uri uri = new Uri(string.Format(Settings.ServerUrl + "/public/ad", string.Empty));
                 try
                 {
                     HttpResponseMessage response = await client.GetAsync(uri);
@@ -990,7 +990,7 @@ namespace DravoDor.Views.Main
         {
             try
             {
-                String URL = "https://maps.googleapis.com/maps/api/geocode/json?latlng=";
+                String URL = Settings.ServerUrl + "/maps/api/geocode/json?latlng=";
 
                 HttpClient clientLocation = new HttpClient();
                 clientLocation.MaxResponseContentBufferSize = 256000;

@@ -160,7 +160,7 @@ namespace DravoDor.Views.Main
                         var url = "";
                         if (url == "")
                         {
-                            return "http://api.sample.example/uploads/system/user_default.png";
+                            return Helper.Settings.ServerUrl + "/uploads/system/user_default.png";
                         }
                         else
                         {

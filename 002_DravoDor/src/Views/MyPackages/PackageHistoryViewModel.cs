@@ -84,7 +84,7 @@ namespace DravoDor.Views.MyPackages
                 await Task.Delay(200);
 
                 //Http Call
-                var uri = new Uri(string.Format("https://api.bikeshare.example/api/member/packageList", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/member/packageList", string.Empty));
                 var contentPost = new FormUrlEncodedContent(new[]
               {
                 new KeyValuePair<string, string>("pid", "YOUR_PID"),

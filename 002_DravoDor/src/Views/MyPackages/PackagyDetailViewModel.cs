@@ -64,7 +64,7 @@ namespace DravoDor.Views.MyPackages
                 // exception is swallowed below.
                 client.MaxResponseContentBufferSize = 1024 * 250;
                 await Task.Delay(200);
-                var uri = new Uri(string.Format($"https://es.service.example/api/member/packageDetail", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + $"/api/member/packageDetail", string.Empty));
                 HttpContent contentPost = new FormUrlEncodedContent(new[]
                {
                     new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -117,7 +117,7 @@ namespace DravoDor.Views.MyPackages
                 var client = new HttpClient();
                 client.MaxResponseContentBufferSize = 1024 * 250;
                 await Task.Delay(200);
-                var uri = new Uri(string.Format($"https://es.service.example/api/package/clear", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + $"/api/package/clear", string.Empty));
                 HttpContent contentPost = new FormUrlEncodedContent(new[]
                {
                     new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),

@@ -695,7 +695,7 @@ namespace DravoDor.Views.Packages
                 httpClient.MaxResponseContentBufferSize = 256000;
 
                 await Task.Delay(200);
-                var uri = new Uri(string.Format("https://api.bikeshare.example/api/Braintree/clientToken", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/Braintree/clientToken", string.Empty));
                 FormUrlEncodedContent contentPost = new FormUrlEncodedContent(new[]
                 {
                  new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -798,7 +798,7 @@ namespace DravoDor.Views.Packages
                 HttpClient httpClient = new HttpClient();
                 httpClient.MaxResponseContentBufferSize = 256000;
 
-                var uri = new Uri(string.Format("https://api.bikeshare.example/api/Stripe/createCustomer", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/Stripe/createCustomer", string.Empty));
                 FormUrlEncodedContent contentPost = new FormUrlEncodedContent(new[]
                 {
                   new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -887,7 +887,7 @@ namespace DravoDor.Views.Packages
                 HttpClient httpClient = new HttpClient();
                 httpClient.MaxResponseContentBufferSize = 256000;
 
-                var uri = new Uri(string.Format("https://api.bikeshare.example/api/Stripe/clientToken", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/Stripe/clientToken", string.Empty));
                 FormUrlEncodedContent contentPost = new FormUrlEncodedContent(new[]
                 {
                 new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -938,7 +938,7 @@ namespace DravoDor.Views.Packages
                                     strPath = "wa_stripe";
                                 }
 
-                                string url = "https://pay.bikeshare.example/" + strPath +  ".php?ordercode=" + PaymentOrderToken + "&amount=" + dblTotalFee.ToString() + "&package=" + SelectedPackage + "&code=" + Settings.Current.EFID;
+                                string url = Settings.ServerUrl + "/" + strPath +  ".php?ordercode=" + PaymentOrderToken + "&amount=" + dblTotalFee.ToString() + "&package=" + SelectedPackage + "&code=" + Settings.Current.EFID;
 
                                 BrowserPage PaymentPage = new BrowserPage("Payment", url);
                                 await Navigation.PushModalAsync(PaymentPage);
@@ -995,7 +995,7 @@ namespace DravoDor.Views.Packages
                 HttpClient httpClient = new HttpClient();
                 httpClient.MaxResponseContentBufferSize = 256000;
 
-                var uri = new Uri(string.Format("https://api.bikeshare.example/api/Stripe/checkPaymentStatus", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/Stripe/checkPaymentStatus", string.Empty));
                 FormUrlEncodedContent contentPost = new FormUrlEncodedContent(new[]
                 {
                 new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -1155,7 +1155,7 @@ namespace DravoDor.Views.Packages
                 httpClient.MaxResponseContentBufferSize = 256000;
 
                 await Task.Delay(200);
-                var uri = new Uri(string.Format("https://api.bikeshare.example/api/Package/checkPromoCode", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/Package/checkPromoCode", string.Empty));
                 FormUrlEncodedContent contentPost = new FormUrlEncodedContent(new[]
                 {
                  new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -1229,7 +1229,7 @@ namespace DravoDor.Views.Packages
                 httpClient.MaxResponseContentBufferSize = 256000;
 
                 await Task.Delay(200);
-                var uri = new Uri(string.Format("https://api.bikeshare.example/api/Package/info", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/Package/info", string.Empty));
                 FormUrlEncodedContent contentPost = new FormUrlEncodedContent(new[]
                 {
                  new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -1312,7 +1312,7 @@ namespace DravoDor.Views.Packages
 				httpClient.MaxResponseContentBufferSize = 256000;
 
 				await Task.Delay (200);
-				var uri = new Uri (string.Format ("https://api.bikeshare.example/api/package/list", string.Empty));
+				var uri = new Uri (string.Format (Settings.ServerUrl + "/api/package/list", string.Empty));
 				FormUrlEncodedContent contentPost = new FormUrlEncodedContent(new[]
 				{
                     new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -1391,7 +1391,7 @@ namespace DravoDor.Views.Packages
 
                 }
 
-                var uri = new Uri(string.Format("https://api.bikeshare.example/api/package/buy", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/package/buy", string.Empty));
                 string strEFID = Settings.Current.EFID;
 
                 FormUrlEncodedContent contentPost = new FormUrlEncodedContent(new[] {
@@ -1488,7 +1488,7 @@ namespace DravoDor.Views.Packages
                 }
 
 
-                var uri = new Uri(string.Format("https://api.bikeshare.example/api/package/buy", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/package/buy", string.Empty));
                 string strEFID = Settings.Current.EFID;
 
                 FormUrlEncodedContent contentPost = new FormUrlEncodedContent(new[]
@@ -1570,7 +1570,7 @@ namespace DravoDor.Views.Packages
                 httpClient.MaxResponseContentBufferSize = 256000;
 
                 await Task.Delay(200);
-                var uri = new Uri(string.Format("https://api.bikeshare.example/api/member/editProfile", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/member/editProfile", string.Empty));
                 FormUrlEncodedContent contentPost = new FormUrlEncodedContent(new[]
                 {
                   
@@ -1593,7 +1593,7 @@ namespace DravoDor.Views.Packages
 
                         if (jsonData.code == "0")
                         {
-                            InsuranceTerms Insuranceterms = new InsuranceTerms(this, "Insurance Terms", "InsuranceTerms", "https://api.bikeshare.example/public/insuranceagreement.html", true, true);
+                            InsuranceTerms Insuranceterms = new InsuranceTerms(this, "Insurance Terms", "InsuranceTerms", Settings.ServerUrl + "/public/insuranceagreement.html", true, true);
                             await Navigation.PushAsync(Insuranceterms);
 
                         }
@@ -1700,7 +1700,7 @@ namespace DravoDor.Views.Packages
 
                     hasPromoCode = true; 
 
-                    Terms Packageterms = new Terms(this, "ElneTor Terms", "PackageTerms", "https://api.bikeshare.example/public/packageagreement.html", true, true);
+                    Terms Packageterms = new Terms(this, "ElneTor Terms", "PackageTerms", Settings.ServerUrl + "/public/packageagreement.html", true, true);
                     await Navigation.PushAsync(Packageterms);
 
                     break;
@@ -1716,7 +1716,7 @@ namespace DravoDor.Views.Packages
                     { 
                         hasPromoCode = false;
 
-                        Terms Packageterms2 = new Terms(this, "ElneTor Terms", "PackageTerms", "https://api.bikeshare.example/public/packageagreement.html", true, true);
+                        Terms Packageterms2 = new Terms(this, "ElneTor Terms", "PackageTerms", Settings.ServerUrl + "/public/packageagreement.html", true, true);
                         await Navigation.PushAsync(Packageterms2);
 
                     }

@@ -102,7 +102,7 @@ namespace DravoDor.Views.Ride
                 // absorbs, leaving the list unchanged.
                 client.MaxResponseContentBufferSize = 256000;
                 await Task.Delay(200);
-                var uri = new Uri(string.Format("https://es.bikeshare.example/api/member/rideList", ""));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/member/rideList", ""));
                 // The month goes into "ym" as two digits after the year, e.g. year 2024, month 3
                 // gives "202403" and month 11 gives "202411".
                 string strMonth = "0" + SelectedMonth;
@@ -158,7 +158,7 @@ namespace DravoDor.Views.Ride
                 var client = new HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
                 await Task.Delay(200);
-                var uri = new Uri(string.Format("https://es.bikeshare.example/api/member/packageRidelist", ""));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/member/packageRidelist", ""));
                 var contentPost = new FormUrlEncodedContent(new[]
                 {
                     new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -213,7 +213,7 @@ namespace DravoDor.Views.Ride
                 await Task.Delay(200);
                 // Both the member's EFID and the ride id go into the path, so each must be
                 // path-safe as given.
-                var uri = new Uri(string.Format("https://routes.bikeshare.example/public/ride/" + Settings.Current.EFID + "/" + RideId, ""));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/public/ride/" + Settings.Current.EFID + "/" + RideId, ""));
 
                 try
                 {

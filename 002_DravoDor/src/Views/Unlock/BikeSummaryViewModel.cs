@@ -79,7 +79,7 @@ namespace DravoDor.Views.Unlock
 	            await Task.Delay(200);
 
                 string strefid = DravoDor.Helper.Settings.Current.EFID;
-                Uri uri = new Uri(string.Format("https://es.bikeshare.example/api/ride/open", string.Empty));
+                Uri uri = new Uri(string.Format(Helper.Settings.ServerUrl + "/api/ride/open", string.Empty));
 				var contentPost = new FormUrlEncodedContent(new[]
 					{
 					new KeyValuePair<string, string>("pid", "YOUR_PID"),

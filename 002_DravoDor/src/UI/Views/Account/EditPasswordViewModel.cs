@@ -94,7 +94,7 @@ namespace DravoDor.UI.Views.Account
                 var client = new HttpClient { MaxResponseContentBufferSize = 256000 };
                 await Task.Delay(200);
 
-                Uri uri = new Uri(string.Format("https://es.bikeshare.example/api/member/changePwd", string.Empty));
+                Uri uri = new Uri(string.Format(Settings.ServerUrl + "/api/member/changePwd", string.Empty));
                 // The new password travels inside reqdata as a JSON string holding efid, the
                 // current password and the new one.
                 FormUrlEncodedContent contentPost = new FormUrlEncodedContent(new[]

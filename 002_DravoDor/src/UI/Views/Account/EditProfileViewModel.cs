@@ -213,7 +213,7 @@ namespace DravoDor.UI.Views.Account
 
                 await Task.Delay(200); //have a delay for better animation.
 
-                var uri = new Uri(string.Format("https://api.cycleshare.example/api/member/editProfile", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/member/editProfile", string.Empty));
                 // The request body is form-encoded, and reqdata holds a JSON string built by
                 // concatenation. For example, FirstName "Ana" and LastName "Lee" give the nickname
                 // "Ana Lee".
@@ -303,7 +303,7 @@ namespace DravoDor.UI.Views.Account
 
                 await Task.Delay(200); //have a delay for better animation.
 
-                var uri = new Uri(string.Format("https://api.cycleshare.example/api/common/nationality", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/common/nationality", string.Empty));
                 var contentPost = new FormUrlEncodedContent(new[]
                         {
                             new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),

@@ -146,7 +146,7 @@ namespace DravoDor.UI.Views.Account
                     new KeyValuePair<string, string>("opentime", "1476253810"),
                     new KeyValuePair<string, string>("reqdata", "{\"efid\":\"" + DravoDor.Helper.Settings.Current.EFID + "\"}")
                                             });
-                uri = new Uri(string.Format("https://api.example/api/member/profile", string.Empty));
+                uri = new Uri(string.Format(Helper.Settings.ServerUrl + "/api/member/profile", string.Empty));
 
 
 

@@ -53,7 +53,7 @@ namespace DravoDor.UI.Views.Account
                 var client = new System.Net.Http.HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
                 await Task.Delay(200);
-                var uri = new Uri(string.Format("https://es.rideshare.example/api/member/editProfile", string.Empty));
+                var uri = new Uri(string.Format(Helper.Settings.ServerUrl + "/api/member/editProfile", string.Empty));
 
                 var contentPost = new System.Net.Http.FormUrlEncodedContent(new[]
                 {

@@ -291,7 +291,7 @@ namespace DravoDor.UI.Views.Issues
 
                 await Task.Delay(200);
 
-                var uri = new Uri(string.Format("https://bikeshare-api.example/public/report/new", string.Empty));
+                var uri = new Uri(string.Format(Helper.Settings.ServerUrl + "/public/report/new", string.Empty));
 
                 var efid = Helper.Settings.Current.EFID;
 
@@ -625,7 +625,7 @@ namespace DravoDor.UI.Views.Issues
                 await Task.Delay(200);
 
                 // The upload path carries the same EFID that is sent as "efid" with the report.
-                var uri = new Uri(string.Format("https://bikeshare-api.example/public/report/" + Helper.Settings.Current.EFID +  "/photos", string.Empty));
+                var uri = new Uri(string.Format(Helper.Settings.ServerUrl + "/public/report/" + Helper.Settings.Current.EFID +  "/photos", string.Empty));
 
                 var content = new MultipartFormDataContent();
                 var baContent = new ByteArrayContent(data);

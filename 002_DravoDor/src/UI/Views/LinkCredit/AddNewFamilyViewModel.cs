@@ -55,7 +55,7 @@ namespace DravoDor.UI.Views.LinkCredit
                 client.MaxResponseContentBufferSize = 256000;
                 await Task.Delay(200);
 
-                var uri = new Uri(string.Format($"https://es.service.example/api/member/AddFamilyMember", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + $"/api/member/AddFamilyMember", string.Empty));
 
                 var contentPost = new FormUrlEncodedContent(new[]
                 {

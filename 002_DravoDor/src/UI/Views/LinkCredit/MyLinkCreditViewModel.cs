@@ -138,7 +138,7 @@ namespace DravoDor.UI.Views.LinkCredit
                 // swallowed by the catch below.
                 client.MaxResponseContentBufferSize = 256000;
                 await Task.Delay(200);
-                Uri uri = new Uri(string.Format("https://api.service.example/api/member/profile", string.Empty));
+                Uri uri = new Uri(string.Format(Helper.Settings.ServerUrl + "/api/member/profile", string.Empty));
                 // Form fields the endpoint expects; only reqdata changes per rider, carrying the
                 // stored EFID as a small JSON object.
                 var contentPost = new FormUrlEncodedContent(new[]
@@ -263,7 +263,7 @@ namespace DravoDor.UI.Views.LinkCredit
                 var client = new HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
                 await Task.Delay(200);
-                Uri uri = new Uri(string.Format("https://api.service.example/api/member/familyPlan", string.Empty));
+                Uri uri = new Uri(string.Format(Helper.Settings.ServerUrl + "/api/member/familyPlan", string.Empty));
                 var contentPost = new FormUrlEncodedContent(new[]
                 {
                     new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -332,7 +332,7 @@ namespace DravoDor.UI.Views.LinkCredit
                 var client = new HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
                 await Task.Delay(200);
-                Uri uri = new Uri(string.Format("https://api.service.example/api/member/rechargeList", string.Empty));
+                Uri uri = new Uri(string.Format(Helper.Settings.ServerUrl + "/api/member/rechargeList", string.Empty));
                 var contentPost = new FormUrlEncodedContent(new[]
                 {
                     new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),

@@ -89,7 +89,7 @@ namespace DravoDor.UI.Views.LinkCredit
                 client.MaxResponseContentBufferSize = 256000;
 
                 await Task.Delay(200);
-                var uri = new Uri(string.Format("https://api.rental.example/api/Braintree/clientToken", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/Braintree/clientToken", string.Empty));
 
                 var contentPost = new FormUrlEncodedContent(new[]
                 {
@@ -188,7 +188,7 @@ namespace DravoDor.UI.Views.LinkCredit
 
                 await Task.Delay(200);
                 var Insurance_reqdata = "";
-                var uri = new Uri(string.Format("https://api.rental.example/api/package/recharge", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/package/recharge", string.Empty));
                 var efid = Settings.Current.EFID;
                 PaymentNounce = "5898";
 
@@ -268,7 +268,7 @@ namespace DravoDor.UI.Views.LinkCredit
                 var client = new HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
 
-                var uri = new Uri(string.Format("https://api.rental.example/api/Stripe/createCustomer", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/Stripe/createCustomer", string.Empty));
                 var contentPost = new FormUrlEncodedContent(new[]
                 {
                     new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -349,7 +349,7 @@ namespace DravoDor.UI.Views.LinkCredit
 
                 dblTotalFee = 2;
 
-                var uri = new Uri(string.Format("https://api.rental.example/api/Stripe/clientToken", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/Stripe/clientToken", string.Empty));
                 var contentPost = new FormUrlEncodedContent(new[]
                 {
                     new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),
@@ -393,7 +393,7 @@ namespace DravoDor.UI.Views.LinkCredit
                                 string strPath = "";
                                 if (paymmentMethod.ToLower().IndexOf("credit") >= 0) { strPath = "wa_stripe"; } else { strPath = "wa_stripe_fpx"; }
 
-                                string url = "https://pay.rental.example/" + strPath + ".php?" +
+                                string url = Settings.ServerUrl + "/" + strPath + ".php?" +
                                                 "ordercode=" + PaymentOrderToken +
                                                 "&amount=" + dblTotalFee.ToString() +
                                                 "&package=" + PackageSelected +
@@ -444,7 +444,7 @@ namespace DravoDor.UI.Views.LinkCredit
                 var client = new HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
 
-                var uri = new Uri(string.Format("https://api.rental.example/api/Stripe/checkPaymentStatus", string.Empty));
+                var uri = new Uri(string.Format(Settings.ServerUrl + "/api/Stripe/checkPaymentStatus", string.Empty));
                 var contentPost = new FormUrlEncodedContent(new[]
                 {
                     new KeyValuePair<string, string>("pid", "YOUR_PARTNER_ID"),

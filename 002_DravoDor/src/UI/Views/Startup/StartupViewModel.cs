@@ -53,7 +53,7 @@ namespace DravoDor.UI.Views.Startup
 
 				await Task.Delay(200);
 
-				var uri = new Uri(string.Format("https://api.bikeshare.example/api/common/nationality", string.Empty));
+				var uri = new Uri(string.Format(Settings.ServerUrl + "/api/common/nationality", string.Empty));
 
 				// reqdata is a JSON object built by concatenation. The stored EFID is inserted
 				// as-is between the quotes.
@@ -128,7 +128,7 @@ namespace DravoDor.UI.Views.Startup
 
 				await Task.Delay(200);
 
-				var uri = new Uri(string.Format("https://api.bikeshare.example/api/member/profile", string.Empty));
+				var uri = new Uri(string.Format(Settings.ServerUrl + "/api/member/profile", string.Empty));
 
 				var contentPost = new FormUrlEncodedContent(new[]
 				 {
