@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using Xunit;
 
 // The app's statics (Xamarin.Forms, the settings, the messaging service) are process-wide.
@@ -9,23 +7,30 @@ namespace DravoDor.Tests
 {
     public class Startup
     {
-        static string NewDataDirectory() =>
-            Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "dravodor-test-" + Guid.NewGuid().ToString("N"))).FullName;
-
         [Fact]
         public void FirstStartShowsTheWelcomeScreenAndAStoredMemberSkipsIt()
         {
-            var data = NewDataDirectory();
-            using (var phone = new Phone.Phone(data))
+            using (var device = new Device(server: false))
             {
-                var screen = phone.Screen();
-                Assert.Contains("Welcome To ElneTor", screen);
-                Assert.Contains("Get Started", screen);
-            }
+                Assert.Contains("Welcome To ElneTor", device.Screen);
+                Assert.Contains("Get Started", device.Screen);
 
-            Helper.Settings.Current.EFID = "EF1001";
-            using (var phone = new Phone.Phone(data))
-                Assert.DoesNotContain("Welcome To ElneTor", phone.Screen());
+                Helper.Settings.Current.EFID = "EF1001";
+                Assert.DoesNotContain("Welcome To ElneTor", device.Start());
+            }
+        }
+
+        [Fact]
+        public void AStoredMemberStartsOnTheHomePageWithTheMemberMenu()
+        {
+            using (var device = new Device())
+            {
+                Helper.Settings.Current.EFID = "EF1002";
+                Assert.Contains("== Home ==", device.Start());
+                var menu = device.Tap("icon_menu.png");
+                Assert.Contains("row: Buy Package", menu);
+                Assert.Contains("row: Logout", menu);
+            }
         }
     }
 }
