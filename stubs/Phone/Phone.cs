@@ -308,7 +308,14 @@ namespace Phone
             {
                 int index = i;
                 var cell = cells[i];
-                text.AppendLine(pad + Number("tap", _ => list.NotifyRowTapped(index, cell)) + " row: " + CellText(cell));
+                // A row whose views take their own taps (tiles) shows them, not a row to tap.
+                if (cell is ViewCell vc && vc.View != null && vc.View.Descendants().OfType<View>().Any(v => TapOf(v) != null))
+                {
+                    text.AppendLine(pad + "row:");
+                    Walk(vc.View, text, pad.Length / 2 + 1);
+                }
+                else
+                    text.AppendLine(pad + Number("tap", _ => list.NotifyRowTapped(index, cell)) + " row: " + CellText(cell));
             }
         }
 
