@@ -1,18 +1,56 @@
 // Stand-in for the Android framework types the Android head uses (Mono.Android): the activity
-// lifecycle, the main thread's looper and the context. Plain: no real device behind it; the phone
-// stand-in (stubs/Phone) plays the operating system that starts the activity and feeds it input.
+// lifecycle and results, the main thread's looper and the context (starting activities, binding
+// services). Plain: no real device behind it; the phone stand-in (stubs/Phone) plays the operating
+// system that starts the activity and feeds it input.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Threading;
 
 namespace Android.Content
 {
-    public class Context
+    public partial class Context
     {
         /// <summary>Raised with a line describing what a phone would open (an intent, a link).</summary>
         public static event Action<string> ActivityStarted;
 
         public static void ShowStarted(string what) => ActivityStarted?.Invoke(what);
+
+        // The running services by class, and which service each connection is bound to.
+        static readonly Dictionary<Type, App.Service> services = new Dictionary<Type, App.Service>();
+        static readonly Dictionary<IServiceConnection, Type> bindings = new Dictionary<IServiceConnection, Type>();
+
+        /// <summary>No manifest here: the app's assembly name in lower case.</summary>
+        public string PackageName => GetType().Assembly.GetName().Name.ToLowerInvariant();
+
+        /// <summary>Shows the intent that a phone would open.</summary>
+        public void StartActivity(Intent intent) => ShowStarted(intent.ToString());
+
+        /// <summary>Binds the service the intent names, creating it if it is not running; the connection
+        /// hears of it on the main thread.</summary>
+        public bool BindService(Intent service, IServiceConnection conn, Bind flags)
+        {
+            if (!services.TryGetValue(service.Class, out var s))
+            {
+                services[service.Class] = s = (App.Service)Activator.CreateInstance(service.Class);
+                s.OnCreate();
+            }
+            bindings[conn] = service.Class;
+            var binder = s.OnBind(service);
+            OS.Looper.MainLooper.Post(() =>
+            {
+                if (bindings.ContainsKey(conn))
+                    conn.OnServiceConnected(new ComponentName(PackageName, service.Class.FullName), binder);
+            });
+            return true;
+        }
+
+        /// <summary>A service left with no binding is destroyed.</summary>
+        public void UnbindService(IServiceConnection conn)
+        {
+            if (bindings.Remove(conn, out var type) && !bindings.ContainsValue(type))
+                services.Remove(type);
+        }
     }
 }
 
@@ -142,6 +180,30 @@ namespace Android.App
         protected virtual void OnCreate(Bundle savedInstanceState) { }
         protected virtual void OnStart() { }
         protected virtual void OnResume() { }
+
+        Action finished;
+        Result result = Result.Canceled;
+        Android.Content.Intent resultData;
+
+        /// <summary>Shows the intent and starts the activity it names; what that activity sets as its result
+        /// comes back to OnActivityResult on the main thread when it finishes.</summary>
+        public void StartActivityForResult(Android.Content.Intent intent, int requestCode)
+        {
+            ShowStarted(intent.ToString());
+            var started = (Activity)Activator.CreateInstance(intent.Class);
+            started.finished = () => OnActivityResult(requestCode, started.result, started.resultData);
+            Looper.MainLooper.Post(() => started.PerformCreate(null));
+        }
+
+        protected virtual void OnActivityResult(int requestCode, Result resultCode, Android.Content.Intent data) { }
+
+        public void SetResult(Result resultCode, Android.Content.Intent data = null)
+        {
+            result = resultCode;
+            resultData = data;
+        }
+
+        public void Finish() => Looper.MainLooper.Post(() => finished?.Invoke());
 
         public void PerformCreate(Bundle savedInstanceState) => OnCreate(savedInstanceState);
         public void PerformStart() => OnStart();

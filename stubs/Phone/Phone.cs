@@ -106,6 +106,7 @@ namespace Phone
                         else
                             Plugin.Media.CrossMedia.Deliver(rest);
                         break;
+                    case "gps": error = Gps(rest); break;
                     case "wait":
                         break;
                     default:
@@ -149,7 +150,7 @@ namespace Phone
         }
 
         /// <summary>Waits until the main thread is idle and no HTTP request is under way.</summary>
-        public void Settle(int quietMilliseconds = 300, int maxMilliseconds = 15000)
+        public void Settle(int quietMilliseconds = 600, int maxMilliseconds = 15000)
         {
             var watch = Stopwatch.StartNew();
             var quiet = Stopwatch.StartNew();
@@ -226,7 +227,7 @@ namespace Phone
             switch (element)
             {
                 case Label l:
-                    var t = LabelText(l);
+                    var t = RenderedText(l) ?? LabelText(l);
                     if (!string.IsNullOrWhiteSpace(t))
                         text.AppendLine(pad + t.Trim());
                     return;
@@ -256,9 +257,11 @@ namespace Phone
                     Rows(list, text, pad);
                     return;
                 case WebView web:
-                    text.AppendLine(pad + "web: " + ((web.Source as UrlWebViewSource)?.Url ?? (web.Source as HtmlWebViewSource)?.Html));
+                    text.AppendLine(pad + Number("tap", _ => Touch(web)) + " web: " + ((web.Source as UrlWebViewSource)?.Url ?? (web.Source as HtmlWebViewSource)?.Html));
                     return;
                 case Xamarin.Forms.Maps.Map map:
+                    if (Markers(map, text, pad))
+                        return;
                     text.AppendLine(pad + "map: " + map.Pins.Count + " pins");
                     foreach (var pin in map.Pins)
                         text.AppendLine(pad + "  pin: " + pin.Label);

@@ -18,6 +18,45 @@ using DravoDor.Droid;
 namespace DravoDor.Droid.LocationServices
 {
     /// <summary>
+    /// Tracks a ride while bound: each fix of the fused provider goes to Settings.CheckRideStatus with the
+    /// stored RideId.
+    /// </summary>
+    public class LocationUpdatesService : Service
+    {
+        FusedLocationProviderClient client;
+        LocationCallback callback;
+
+        public string Tag => nameof(LocationUpdatesService);
+        public Android.Locations.Location Location { get; set; }
+
+        public override void OnCreate()
+        {
+            base.OnCreate();
+            client = Android.Gms.Location.LocationServices.GetFusedLocationProviderClient(this);
+            callback = new FixCallback { Service = this };
+            client.LastLocation.AddOnCompleteListener(new GetLastLocationOnCompleteListener { Service = this });
+        }
+
+        public override IBinder OnBind(Intent intent) => new LocationUpdatesServiceBinder(this);
+
+        public void RequestLocationUpdates() => client.RequestLocationUpdates(
+            new LocationRequest { Priority = LocationRequest.PriorityHighAccuracy, Interval = 10000 }, callback, Looper.MainLooper);
+
+        public void RemoveLocationUpdates() => client.RemoveLocationUpdates(callback);
+
+        class FixCallback : LocationCallback
+        {
+            public LocationUpdatesService Service;
+
+            public override void OnLocationResult(LocationResult result)
+            {
+                Service.Location = result.LastLocation;
+                DravoDor.Helper.Settings.Current.CheckRideStatus(DravoDor.Helper.Settings.Current.RideId, Service.Location.Latitude, Service.Location.Longitude);
+            }
+        }
+    }
+
+    /// <summary>
     /// Hands the service instance to a client bound in the same process.
     /// </summary>
     public class LocationUpdatesServiceBinder : Binder

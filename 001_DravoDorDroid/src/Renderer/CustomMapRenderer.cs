@@ -10,6 +10,7 @@ using DravoDor.Controls;
 using DravoDor.Droid.Renderer;
 using DravoDor.Helper;
 using System.Collections.Generic;
+using System.Globalization;
 using Xamarin.Forms;
 using Xamarin.Forms.Maps;
 using Xamarin.Forms.Maps.Android;
@@ -61,8 +62,6 @@ namespace DravoDor.Droid.Renderer
                 customPins = formsMap.CustomPins;
                 LocationPins = formsMap.MyLocationPin;
                 LinkPrivilegePins = formsMap.LinkPrivilegePins;
-                // Handlers are attached in OnMapReady, which this call leads to.
-                Control.GetMapAsync(this);
             }
         }
 
@@ -129,8 +128,8 @@ namespace DravoDor.Droid.Renderer
                 {
                     // Status below 1.17 means maintenance. This parse is outside the try, so a
                     // non-LP, non-MyLocation snippet with fewer than four fields or a non-numeric
-                    // status throws. double.Parse uses the current culture.
-                    if (double.Parse(rt[3]) < 1.17)
+                    // status throws.
+                    if (double.Parse(rt[3], CultureInfo.InvariantCulture) < 1.17)
                     {
                         view = inflater.Inflate(Resource.Layout.MarkerView_Station_Maintenance, null);
                     }
@@ -158,7 +157,7 @@ namespace DravoDor.Droid.Renderer
                         case "Station":
                             // "Station|3|10|2" shows Available Bike 3 and Total Dock 10.
                             // "Station|3|10|1" shows the maintenance text.
-                            if (double.Parse(rt[3]) < 1.17)
+                            if (double.Parse(rt[3], CultureInfo.InvariantCulture) < 1.17)
                             {
                                 if(textTitle != null)
                                     textTitle.Text = marker.Title;
@@ -201,8 +200,8 @@ namespace DravoDor.Droid.Renderer
                             if (listLeft != null)
                             {
                                 listLeft.Text = "";
-                                // "Link Privilege:Harbour" becomes "Harbour".
-                                values2.Text = marker.Title.Replace("Link Privilege:", "");
+                                // "Link Privilege: Harbour" becomes "Harbour".
+                                values2.Text = marker.Title.Replace("Link Privilege: ", "");
                             }
                             if (listRight != null)
                             {
@@ -252,7 +251,7 @@ namespace DravoDor.Droid.Renderer
                     string[] rt = pin.Address.Split('|');
                     // The second field is the available bike count that picks the icon.
                     double station_no = double.Parse(rt[1]);
-                    double status = double.Parse(rt[3]);
+                    double status = double.Parse(rt[3], CultureInfo.InvariantCulture);
 
                     // Same 1.17 maintenance threshold as the popup. Keep both in step.
                     if (status < 1.17)
