@@ -140,7 +140,28 @@ namespace Xamarin.Forms.Platform.Android
         {
             base.OnElementChanged(e);
             if (e.NewElement != null && Control == null)
+            {
                 SetNativeControl(new global::Android.Webkit.WebView(Context));
+                Control.PageFinished += url => ((IWebViewController)Element).SendNavigated(
+                    new WebNavigatedEventArgs(WebNavigationEvent.NewPage, Element.Source, url, WebNavigationResult.Success));
+            }
+            if (e.NewElement != null)
+                Load();
+        }
+
+        protected override void OnElementPropertyChanged(object sender, PropertyChangedEventArgs e)
+        {
+            base.OnElementPropertyChanged(sender, e);
+            if (e.PropertyName == WebView.SourceProperty.PropertyName)
+                Load();
+        }
+
+        void Load()
+        {
+            if (Element.Source is UrlWebViewSource url && !string.IsNullOrEmpty(url.Url))
+                Control.LoadUrl(url.Url);
+            else if (Element.Source is HtmlWebViewSource html)
+                Control.LoadData(html.Html);
         }
     }
 }

@@ -238,10 +238,55 @@ namespace Android.Widget
 
 namespace Android.Webkit
 {
+    /// <summary>
+    /// A web view: loads a page over HTTP, following redirects, and keeps its address and the text a
+    /// person would read on it.
+    /// </summary>
     public class WebView : Views.View
     {
         public WebView(Context context) : base(context)
         {
+        }
+
+        public string Url { get; private set; }
+        public string Text { get; private set; }
+
+        /// <summary>Raised on the main thread with the address the page ended on.</summary>
+        public event System.Action<string> PageFinished;
+
+        public async void LoadUrl(string url)
+        {
+            Url = url;
+            Text = "";
+            try
+            {
+                using (var client = new System.Net.Http.HttpClient())
+                using (var response = await client.GetAsync(url))
+                {
+                    Url = response.RequestMessage.RequestUri.ToString();
+                    Text = PlainText(await response.Content.ReadAsStringAsync());
+                }
+            }
+            catch (System.Exception e)
+            {
+                Text = "Webpage not available: " + e.Message;
+            }
+            PageFinished?.Invoke(Url);
+        }
+
+        public void LoadData(string html)
+        {
+            Url = null;
+            Text = PlainText(html);
+            PageFinished?.Invoke(Url);
+        }
+
+        static string PlainText(string html)
+        {
+            html = System.Text.RegularExpressions.Regex.Replace(html ?? "", @"<(script|style|head)[^>]*>.*?</\1>", "", System.Text.RegularExpressions.RegexOptions.Singleline | System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            html = System.Text.RegularExpressions.Regex.Replace(html, @"<(br|p|div|h\d|li|tr)\b[^>]*>", "\n", System.Text.RegularExpressions.RegexOptions.IgnoreCase);
+            html = System.Net.WebUtility.HtmlDecode(System.Text.RegularExpressions.Regex.Replace(html, "<[^>]+>", ""));
+            return System.Text.RegularExpressions.Regex.Replace(html, @"\s*\n\s*", "\n").Trim();
         }
     }
 }

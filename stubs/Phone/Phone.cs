@@ -52,6 +52,7 @@ namespace Phone
                 activity.PerformStart();
                 activity.PerformResume();
             }, null);
+            Screen(false);
             Settle();
         }
 
@@ -93,6 +94,13 @@ namespace Phone
                     case "back":
                         Back();
                         break;
+                    case "go":
+                        var browser = controls.FindIndex(c => c.Kind == "web");
+                        if (browser < 0)
+                            error = "no web view on screen";
+                        else
+                            controls[browser].Act(rest);
+                        break;
                     case "scan":
                         var scanner = Platform.Current.Shown.LastOrDefault()?.Descendants().OfType<ZXing.Net.Mobile.Forms.ZXingScannerView>().FirstOrDefault(v => v.IsVisible);
                         if (scanner == null || !scanner.RaiseScanResult(new ZXing.Result(rest, null, null, ZXing.BarcodeFormat.QR_CODE)))
@@ -114,6 +122,8 @@ namespace Phone
                         break;
                 }
             }, null);
+            // The platform makes the renderers of what came on screen before the app settles.
+            Screen(false);
             if (verb == "wait")
                 Wait(double.TryParse(rest, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out var s) ? s : 1);
             Settle();
@@ -257,7 +267,10 @@ namespace Phone
                     Rows(list, text, pad);
                     return;
                 case WebView web:
-                    text.AppendLine(pad + Number("tap", _ => Touch(web)) + " web: " + ((web.Source as UrlWebViewSource)?.Url ?? (web.Source as HtmlWebViewSource)?.Html));
+                    var page = (Renderer(web) as Xamarin.Forms.Platform.Android.WebViewRenderer)?.Control;
+                    text.AppendLine(pad + Number("web", url => { if (url == null) Touch(web); else page.LoadUrl(url); }) + " web: " + page?.Url);
+                    foreach (var line in (page?.Text ?? "").Split('\n'))
+                        text.AppendLine(pad + "  " + line);
                     return;
                 case Xamarin.Forms.Maps.Map map:
                     if (Markers(map, text, pad))
