@@ -85,7 +85,7 @@ namespace Phone
                         break;
                     case "answer":
                         var dialog = Platform.Current.Dialogs.LastOrDefault();
-                        var button = dialog?.Buttons.FirstOrDefault(b => string.Equals(b, rest, StringComparison.OrdinalIgnoreCase));
+                        var button = dialog?.Buttons.FirstOrDefault(b => string.Equals(b.Trim(), rest, StringComparison.OrdinalIgnoreCase));
                         if (button == null)
                             error = "no dialog button " + rest;
                         else

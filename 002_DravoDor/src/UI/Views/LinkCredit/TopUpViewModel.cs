@@ -347,8 +347,6 @@ namespace DravoDor.UI.Views.LinkCredit
                 var client = new HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
 
-                dblTotalFee = 2;
-
                 var uri = new Uri(string.Format(Settings.ServerUrl + "/api/Stripe/clientToken", string.Empty));
                 var contentPost = new FormUrlEncodedContent(new[]
                 {
