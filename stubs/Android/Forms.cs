@@ -187,7 +187,7 @@ namespace Xamarin.Forms.Platform.Android
             return application.MainPage?.SendBackButtonPressed() ?? false;
         }
 
-        public IReadOnlyList<Page> ModalStack => modals;
+        public IReadOnlyList<Page> ModalStack => modals.ToList();   // a copy, as the Android platform gives
         public IReadOnlyList<Page> NavigationStack => new List<Page>();
 
         public Task PushModalAsync(Page modal) => PushModalAsync(modal, true);
