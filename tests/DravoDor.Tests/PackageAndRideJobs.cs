@@ -94,7 +94,7 @@ namespace DravoDor.Tests
                 d.Run("go " + pay);
                 See(d, "Purchase Successful");
                 d.Tap("<OK>");
-                Assert.Contains("Active Package:", See(d, "== Home =="));
+                Assert.DoesNotContain("PURCHASE PACKAGE", See(d, "Active Package:"));
                 var order = ServerHost.StoreOf(d.Server).Orders.Single(o => o.Efid == "EF1001");
                 Assert.Equal(("20", "1.50"), (order.packageId, order.insurance));
             }
