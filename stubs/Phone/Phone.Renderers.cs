@@ -56,7 +56,7 @@ namespace Phone
             var map = (Renderer(element) as MapRenderer)?.Control?.Map;
             if (map == null)
                 return false;
-            text.AppendLine(pad + "map: " + map.Markers.Count + " markers");
+            text.AppendLine(pad + "map: " + map.Markers.Count + " markers, centre " + element.VisibleRegion?.Center);
             foreach (var marker in map.Markers)
             {
                 var icon = marker.Icon == null ? "default" : Android.App.Application.Context.Resources.GetResourceEntryName(marker.Icon.ResourceId);

@@ -197,7 +197,7 @@ namespace Phone
             if (page == null)
                 return "(no page)";
             text.AppendLine("== " + (page.Title ?? "") + " ==");
-            foreach (var item in page.ToolbarItems)
+            foreach (var item in NavigationPage.GetHasNavigationBar(page) ? page.ToolbarItems : new List<ToolbarItem>())
                 text.AppendLine(Number("toolbar", _ => ((IMenuItemController)item).Activate()) + " " + (item.Text ?? (item.IconImageSource as FileImageSource)?.File));
             Walk(page, text, 0);
             if (Plugin.Media.CrossMedia.IsWaiting)

@@ -389,12 +389,13 @@ namespace DravoDor.Views.Main
         {
             try
             {
-                // A new station list rebuilds every pin. Link privilege pins are re-added here
-                // whatever vm.ShowLP says, unlike in the toggle handlers.
+                // A new station list rebuilds the pins; as in the toggle handlers, each layer is
+                // drawn only while its flag (vm.ShowStation, vm.ShowLP) is set.
                 if (e.PropertyName == "AllStations")
                 {
                     customMap.Pins.Clear();
                     customMap.CustomPins.Clear();
+                    if (vm.ShowStation)
                     foreach (StationDetail station in vm.AllStations)
                     {
                         string strAdress = "Station|" + station.availbike + "|" + station.capacity + "|" + station.volt;
@@ -427,6 +428,7 @@ namespace DravoDor.Views.Main
                     {
                         customMap.Pins.Add(cPin);
                     }
+                    if (vm.ShowLP)
                     foreach (CustomPin cPin in customMap.LinkPrivilegePins)
                     {
                         customMap.Pins.Add(cPin);
