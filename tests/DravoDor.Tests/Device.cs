@@ -45,7 +45,19 @@ namespace DravoDor.Tests
             return int.Parse(Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
         }
 
-        public string Tap(string text) => Run("tap " + Find(text));
+        /// <summary>Waits (up to 10 s) until the text is on screen, for what the app does in its own time.</summary>
+        public string See(string text)
+        {
+            for (int i = 0; i < 20 && !Screen.Contains(text); i++)
+                Run("wait 0.5");
+            return Screen;
+        }
+
+        public string Tap(string text)
+        {
+            See(text);
+            return Run("tap " + Find(text));
+        }
 
         public string Type(string placeholder, string value) => Run("type " + Find("'" + placeholder) + " " + value);
 

@@ -23,18 +23,6 @@ namespace DravoDor.Tests
         }
 
         /// <summary>The screen once it shows the text: the app goes on working after the phone settles.</summary>
-        static string See(Device d, string text)
-        {
-            for (int i = 0; i < 20 && !d.Screen.Contains(text); i++)
-                d.Run("wait 0.5");
-            return d.Screen;
-        }
-
-        static string Tap(Device d, string text)
-        {
-            See(d, text);
-            return d.Tap(text);
-        }
 
         static Device LogIn(string email, string password, System.Action<Device> before = null)
         {
@@ -45,46 +33,46 @@ namespace DravoDor.Tests
             d.Type("Please Enter Email", email);
             d.Type("Please Enter Password", password);
             d.Tap("<Login>");
-            See(d, "Hi!");
+            d.See("Hi!");
             return d;
         }
 
         /// <summary>From home to the summary of the first package, with no promo code and no insurance.</summary>
         static void ToSummary(Device d)
         {
-            Tap(d, "PURCHASE PACKAGE");
-            Tap(d, "<NEXT>");
-            Tap(d, "checkbox");
-            Tap(d, "<NEXT>");
-            Tap(d, "<PAYMENT>");
+            d.Tap("PURCHASE PACKAGE");
+            d.Tap("<NEXT>");
+            d.Tap("checkbox");
+            d.Tap("<NEXT>");
+            d.Tap("<PAYMENT>");
         }
 
-        static string PayLink(Device d) => Regex.Match(See(d, "Pay: "), @"Pay: (\S+)").Groups[1].Value;
+        static string PayLink(Device d) => Regex.Match(d.See("Pay: "), @"Pay: (\S+)").Groups[1].Value;
 
         [Fact]
         public void APackageBoughtByCardWithPromoCodeAndInsuranceIsShownOnceThePaymentIsMade()
         {
             using (var d = LogIn("aisyah.rahman@mail.example", "aisyah123"))
             {
-                Tap(d, "PURCHASE PACKAGE");
-                Tap(d, "7 | Days");
+                d.Tap("PURCHASE PACKAGE");
+                d.Tap("7 | Days");
                 d.Tap("checkbox [ ]");
                 Assert.Contains("RM 28", d.Screen);
                 d.Type("Promo Code", "KLRIDES");
                 d.Tap("<NEXT>");
-                Assert.Contains("Promo Code not found", See(d, "-- Package Promo Code --"));
+                Assert.Contains("Promo Code not found", d.See("-- Package Promo Code --"));
                 d.Run("answer OK");
                 d.Type("Promo Code", "KLRIDE");
                 d.Tap("<NEXT>");
-                Tap(d, "<APPLY CODE>");
-                Tap(d, "checkbox");
+                d.Tap("<APPLY CODE>");
+                d.Tap("checkbox");
                 d.Tap("<NEXT>");
-                Assert.Contains("Please enter information required for Insurance package.", Tap(d, "<Confirm>"));
+                Assert.Contains("Please enter information required for Insurance package.", d.Tap("<Confirm>"));
                 d.Run("answer OK");
                 d.Type("Emergency Name", "Rahman Ali");
                 d.Type("Emergency Mobile", "0133334444");
                 d.Tap("<Confirm>");
-                Tap(d, "checkbox");
+                d.Tap("checkbox");
                 Assert.Contains("RM 7.5", d.Tap("<NEXT>"));
                 d.Tap("<PAYMENT>");
                 d.Run("answer Yes");
@@ -92,9 +80,9 @@ namespace DravoDor.Tests
                 var pay = PayLink(d);
                 Post(d, "/test/pay", new() { ["ordercode"] = Regex.Match(pay, @"ordercode=(\w+)").Groups[1].Value });
                 d.Run("go " + pay);
-                See(d, "Purchase Successful");
+                d.See("Purchase Successful");
                 d.Tap("<OK>");
-                Assert.DoesNotContain("PURCHASE PACKAGE", See(d, "Active Package:"));
+                Assert.DoesNotContain("PURCHASE PACKAGE", d.See("Active Package:"));
                 var order = ServerHost.StoreOf(d.Server).Orders.Single(o => o.Efid == "EF1001");
                 Assert.Equal(("20", "1.50"), (order.packageId, order.insurance));
             }
@@ -109,7 +97,7 @@ namespace DravoDor.Tests
                 d.Run("answer Yes");
                 d.Run("answer FPX (Malaysia Local Bank)");
                 d.Run("go " + PayLink(d));
-                Assert.Contains("PURCHASE PACKAGE", See(d, "== Home =="));
+                Assert.Contains("PURCHASE PACKAGE", d.See("== Home =="));
                 Assert.DoesNotContain(ServerHost.StoreOf(d.Server).Orders, o => o.Efid == "EF1001");
             }
         }
@@ -125,12 +113,12 @@ namespace DravoDor.Tests
                 {
                     ToSummary(d);
                     d.Run("answer Yes");
-                    Assert.Contains("Error Purchasing Package: Payment not confirmed.", See(d, "-- Package Purchase --"));
+                    Assert.Contains("Error Purchasing Package: Payment not confirmed.", d.See("-- Package Purchase --"));
                     d.Run("answer OK");
                     Post(d, "/test/pay", new() { ["nonce"] = "nonce-visa-1111" });
                     d.Tap("<PAYMENT>");
                     d.Run("answer Yes");
-                    See(d, "Purchase Successful");
+                    d.See("Purchase Successful");
                 }
                 finally
                 {
@@ -145,23 +133,23 @@ namespace DravoDor.Tests
         {
             using (var d = LogIn("daniel.tan@bikeshare.example", "daniel123", x => { Unlock(x, "EF1002", "ELNETOR-0107"); ServerHost.Dock("107", "2"); }))
             {
-                See(d, "Active Package:");
+                d.See("Active Package:");
                 d.Tap("icon_menu.png");
                 Assert.Contains("You have active package.", d.Tap("row: Buy Package"));
                 d.Run("answer OK");
                 d.Tap("icon_menu.png");
                 d.Tap("row: Package History");
-                Tap(d, "1 YEAR PASS | Active");
-                Assert.Matches(@"120.00\s+Purchase Code:\s+PO\d+", See(d, "120.00"));
+                d.Tap("1 YEAR PASS | Active");
+                Assert.Matches(@"120.00\s+Purchase Code:\s+PO\d+", d.See("120.00"));
                 d.Tap("<View Ride>");
-                Assert.Contains("RM0.00", See(d, "row:"));
+                Assert.Contains("RM0.00", d.See("row:"));
                 d.Tap("Cancel");
                 d.Tap("<Cancel Package>");
                 Assert.Contains("Successfully Cleared", d.Run("answer Yes"));
                 d.Run("answer OK");
-                See(d, "1 YEAR PASS | Expired");
+                d.See("1 YEAR PASS | Expired");
                 d.Run("back");
-                Tap(d, "icon_menu.png");
+                d.Tap("icon_menu.png");
                 Assert.Contains("Please Select Your Package", d.Tap("row: Buy Package"));
             }
         }
@@ -171,20 +159,20 @@ namespace DravoDor.Tests
         {
             using (var d = LogIn("daniel.tan@bikeshare.example", "daniel123"))
             {
-                Tap(d, "icon_scan.png");
+                d.Tap("icon_scan.png");
                 d.Run("scan ELNETOR-9999");
-                Assert.Contains("Bike Request Error: Unknown bike QR code.", See(d, "-- Error --"));
+                Assert.Contains("Bike Request Error: Unknown bike QR code.", d.See("-- Error --"));
                 d.Run("answer OK");
                 d.Tap("icon_scan.png");
                 d.Run("scan " + d.Url + "/public/ad/1.html");
-                See(d, "Pick up a bike at KLCC Park");
+                d.See("Pick up a bike at KLCC Park");
                 d.Tap("Cancel");
                 d.Tap("icon_scan.png");
                 d.Run("scan ELNETOR-0104");
-                Assert.Matches(@"PG00104\s+Unlock Station:\s+Bukit Bintang", See(d, "== Bike Summary =="));
+                Assert.Matches(@"PG00104\s+Unlock Station:\s+Bukit Bintang", d.See("== Bike Summary =="));
                 Unlock(d, "EF1003", "ELNETOR-0104");   // someone else takes the bike first
                 d.Tap("<CONFIRM>");
-                Assert.Contains("Error Unlock Bike: This bike is in use.", See(d, "-- Unlock Bike --"));
+                Assert.Contains("Error Unlock Bike: This bike is in use.", d.See("-- Unlock Bike --"));
             }
         }
 
@@ -193,10 +181,10 @@ namespace DravoDor.Tests
         {
             using (var d = LogIn("mei.ong@elnetor.com", "mei123", x => Unlock(x, "EF1003", "ELNETOR-0105")))
             {
-                Assert.Contains("PG105", See(d, "Bike No:"));
+                Assert.Contains("PG105", d.See("Bike No:"));
                 Assert.DoesNotContain("icon_scan.png", d.Screen);
                 ServerHost.Dock("105", "1");
-                Assert.DoesNotContain("Bike No:", See(d, "icon_scan.png"));
+                Assert.DoesNotContain("Bike No:", d.See("icon_scan.png"));
             }
         }
 
@@ -207,15 +195,15 @@ namespace DravoDor.Tests
             {
                 d.Tap("icon_menu.png");
                 d.Tap("row: Ride History");
-                var month = See(d, "row:");
+                var month = d.See("row:");
                 d.Tap("<<");
                 Assert.DoesNotContain("row:", d.Run("wait 1"));
                 d.Tap(">>");
-                See(d, "row:");
+                d.See("row:");
                 d.Tap(">>");
                 Assert.Equal(month, d.Run("wait 1"));   // not past this month
                 d.Tap("RM0.00");
-                Assert.Matches(@"From:\s+Bukit Bintang\s+To:\s+KLCC Park\s+Distance:\s+0.00", See(d, "Distance:"));
+                Assert.Matches(@"From:\s+Bukit Bintang\s+To:\s+KLCC Park\s+Distance:\s+0.00", d.See("Distance:"));
             }
         }
     }
