@@ -49,6 +49,8 @@ namespace DravoDor.UI.Views.Account
                 
                 Mobile = MyProfileDetail.mobile;
                 Country = MyProfileDetail.nationalityName;
+                CountryCode = MyProfileDetail.nationality;
+                CertType = MyProfileDetail.certType;
                 Identification = MyProfileDetail.certNo;
             }
 
@@ -146,7 +148,7 @@ namespace DravoDor.UI.Views.Account
         }
 
         /// <summary>
-        /// This stays "0" until a nationality is picked. After that the Country picker sets it to
+        /// Without mDetail this stays "0" until a nationality is picked. Then the Country picker sets it to
         /// "1" or "2".
         /// </summary>
         public string CertType { get; set; } = "0";
@@ -517,11 +519,10 @@ namespace DravoDor.UI.Views.Account
                     });
                     break;
                 case "Update":
-                    // For a first signup, Password and ConfirmPassword must also be non-empty.
                     // Sex, DOB, Country and Identification are not required on either path.
                     if (FirstTimeSignup)
                     {
-                        if (FirstName != String.Empty && LastName != String.Empty && Username != String.Empty && ConfirmPassword != String.Empty && Mobile != String.Empty && Password != String.Empty)
+                        if (FirstName != String.Empty && LastName != String.Empty && Username != String.Empty && Mobile != String.Empty)
                         {
                             await ExecutePostAsync();
                         }
