@@ -295,9 +295,12 @@ namespace Phone
                 Walk(child, text, depth + 1);
         }
 
+        /// <summary>Typing into an entry; a tap (no text) only focuses it.</summary>
         static void Type(VisualElement input, BindableProperty property, string value)
         {
             input.Focus();
+            if (value == null)
+                return;
             ((IElementController)input).SetValueFromRenderer(property, value);
             (input as IEntryController)?.SendCompleted();
             input.Unfocus();
