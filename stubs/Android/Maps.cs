@@ -1,10 +1,12 @@
 // Stand-in for Google Play services' maps (Xamarin.GooglePlayServices.Maps) and Xamarin.Forms.Maps.Android's
-// MapRenderer: a map keeps the markers added to it and the info window opened on one of them, whose view
-// comes from the map's info-window adapter. The renderer makes the element's pins into markers through
-// CreateMarker. Nothing is drawn: the phone stand-in shows the markers and plays the taps.
+// MapRenderer: a map keeps the markers and polylines added to it and the info window opened on one of them,
+// whose view comes from the map's info-window adapter. The renderer makes the element's pins into markers
+// through CreateMarker and its polylines into the map's polylines. Nothing is drawn: the phone stand-in
+// shows the markers and lines and plays the taps.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
+using System.Linq;
 using Android.Gms.Maps.Model;
 
 namespace Android.Gms.Maps
@@ -17,6 +19,7 @@ namespace Android.Gms.Maps
     public sealed class GoogleMap : Java.Lang.Object
     {
         readonly List<Marker> markers = new List<Marker>();
+        readonly List<Polyline> polylines = new List<Polyline>();
         IInfoWindowAdapter adapter;
         Marker infoWindowMarker;
 
@@ -50,9 +53,20 @@ namespace Android.Gms.Maps
             return marker;
         }
 
+        /// <summary>The lines on the map, in the order they were added.</summary>
+        public IReadOnlyList<Polyline> Polylines => polylines;
+
+        public Polyline AddPolyline(PolylineOptions options)
+        {
+            var polyline = new Polyline(options);
+            polylines.Add(polyline);
+            return polyline;
+        }
+
         public void Clear()
         {
             markers.Clear();
+            polylines.Clear();
             InfoWindow = null;
             infoWindowMarker = null;
         }
@@ -140,6 +154,24 @@ namespace Android.Gms.Maps.Model
         }
     }
 
+    public class PolylineOptions : Java.Lang.Object
+    {
+        public List<LatLng> Points { get; } = new List<LatLng>();
+
+        public PolylineOptions Add(LatLng point)
+        {
+            Points.Add(point);
+            return this;
+        }
+    }
+
+    public sealed class Polyline : Java.Lang.Object
+    {
+        internal Polyline(PolylineOptions options) => Points = options.Points.ToArray();
+
+        public IList<LatLng> Points { get; }
+    }
+
     public sealed class Marker : Java.Lang.Object
     {
         readonly GoogleMap map;
@@ -181,14 +213,16 @@ namespace Xamarin.Forms.Maps.Android
             base.OnElementChanged(e);
             if (e.OldElement != null)
             {
-                e.OldElement.Pins.CollectionChanged -= OnPinsChanged;
+                e.OldElement.Pins.CollectionChanged -= OnContentChanged;
+                e.OldElement.MapElements.CollectionChanged -= OnContentChanged;
                 NativeMap = null;
             }
             if (e.NewElement != null)
             {
                 if (Control == null)
                     SetNativeControl(new MapView(Context));
-                e.NewElement.Pins.CollectionChanged += OnPinsChanged;
+                e.NewElement.Pins.CollectionChanged += OnContentChanged;
+                e.NewElement.MapElements.CollectionChanged += OnContentChanged;
                 Control.GetMapAsync(this);
             }
         }
@@ -202,9 +236,10 @@ namespace Xamarin.Forms.Maps.Android
         /// <summary>The map is ready: the pins become its markers.</summary>
         protected virtual void OnMapReady(GoogleMap map) => AddMarkers();
 
-        void OnPinsChanged(object sender, NotifyCollectionChangedEventArgs e) => AddMarkers();
+        void OnContentChanged(object sender, NotifyCollectionChangedEventArgs e) => AddMarkers();
 
-        // The markers are the element's pins as CreateMarker makes them, made again when the pins change.
+        // The markers are the element's pins as CreateMarker makes them, and the lines its polylines, made
+        // again when the pins or the elements change.
         void AddMarkers()
         {
             if (NativeMap == null)
@@ -212,6 +247,13 @@ namespace Xamarin.Forms.Maps.Android
             NativeMap.Clear();
             foreach (var pin in Element.Pins)
                 NativeMap.AddMarker(CreateMarker(pin));
+            foreach (var line in Element.MapElements.OfType<Xamarin.Forms.Maps.Polyline>())
+            {
+                var options = new PolylineOptions();
+                foreach (var position in line.Geopath)
+                    options.Add(new LatLng(position.Latitude, position.Longitude));
+                NativeMap.AddPolyline(options);
+            }
         }
 
         protected virtual MarkerOptions CreateMarker(Pin pin) => new MarkerOptions()

@@ -1,9 +1,10 @@
 // Stand-in for the phone (continued): the Xamarin.Forms Android platform's renderers on its screen. Each
 // element on screen for which the head exports a renderer gets one, once (given its element as the
-// platform does), and the screen shows what the renderer's native view shows: a map's markers and open
-// info window, a label's text view; touches go to the renderer's view.
+// platform does), and the screen shows what the renderer's native view shows: a map's markers, open info
+// window and lines, a label's text view; touches go to the renderer's view.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Text;
@@ -64,8 +65,12 @@ namespace Phone
             }
             if (map.InfoWindow != null)
                 text.AppendLine(pad + "  " + Number("tap", _ => Click(map)) + " popup: " + string.Join(" / ", Lines(map.InfoWindow)));
+            foreach (var line in map.Polylines.Where(l => l.Points.Count > 0))
+                text.AppendLine(pad + "  route: " + line.Points.Count + " points, " + At(line.Points[0]) + " to " + At(line.Points[line.Points.Count - 1]));
             return true;
         }
+
+        static string At(Android.Gms.Maps.Model.LatLng point) => string.Format(CultureInfo.InvariantCulture, "{0},{1}", point.Latitude, point.Longitude);
 
         /// <summary>A tap on the open info window; what the maps app is asked to open shows on screen.</summary>
         void Click(GoogleMap map)

@@ -349,7 +349,7 @@ public static class Api
             string key = bike.OpenKey;
             bike.station = bike.lockNo = bike.OpenKey = "";
             s.Rides.Add(ride);
-            Console.WriteLine($"[dock] bike {bike.bikeNo} unlocked at station {ride.StartStation} by {m.email}; type \"dock {bike.bikeNo} STATIONID\" to return it");
+            Console.WriteLine($"[dock] bike {bike.bikeNo} unlocked at station {ride.StartStation} by {m.email} (ride {ride.OrderNo}); type \"dock {bike.bikeNo} STATIONID\" to return it");
             return A("0", "Bike unlocked", new { openkey = key, rideid = ride.Id, orderno = ride.OrderNo });
         });
 

@@ -1,5 +1,7 @@
-// Stand-in for Xamarin.Forms.Maps' Map and Pin elements; the package is not served here. The map
-// keeps its pins and the region it was last moved to; drawing is left to a renderer.
+// Stand-in for Xamarin.Forms.Maps' Map, Pin and map elements (the polyline); the package is not served
+// here. The map keeps its pins, its elements and the region it was last moved to; drawing is left to a
+// renderer.
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 
 namespace Xamarin.Forms.Maps
@@ -43,6 +45,17 @@ namespace Xamarin.Forms.Maps
         public object MarkerId { get; set; }
     }
 
+    /// <summary>A shape drawn on the map.</summary>
+    public abstract class MapElement : Element
+    {
+    }
+
+    /// <summary>A line through its positions, in order.</summary>
+    public class Polyline : MapElement
+    {
+        public IList<Position> Geopath { get; } = new List<Position>();
+    }
+
     public class Map : View
     {
         public static readonly BindableProperty MapTypeProperty =
@@ -52,6 +65,7 @@ namespace Xamarin.Forms.Maps
             BindableProperty.Create(nameof(VisibleRegion), typeof(MapSpan), typeof(Map), null);
 
         private readonly ObservableCollection<Pin> pins = new ObservableCollection<Pin>();
+        private readonly ObservableCollection<MapElement> mapElements = new ObservableCollection<MapElement>();
 
         public Map()
         {
@@ -69,6 +83,8 @@ namespace Xamarin.Forms.Maps
         }
 
         public ObservableCollection<Pin> Pins => pins;
+
+        public ObservableCollection<MapElement> MapElements => mapElements;
 
         /// <summary>The region the map shows (here: the one it was last moved to).</summary>
         public MapSpan VisibleRegion

@@ -53,7 +53,7 @@ namespace DravoDor.Tests
         {
             using var d = Member("daniel.tan@bikeshare.example");
             d.Tap("icon_menu.png");
-            d.Tap("row: My Link Credit");
+            d.Tap("Link Credit RM 15.00");   // the header's credit line
             d.Tap("<Top Up Link Credit>");
             DropInActivity.TestNonce = "nonce-card-1";
             try
@@ -69,7 +69,7 @@ namespace DravoDor.Tests
             finally { DropInActivity.TestNonce = null; }
             Assert.Contains("== Home ==", d.Run("answer OK"));
             d.Tap("icon_menu.png");
-            var page = d.Tap("row: My Link Credit");
+            var page = d.Tap("Link Credit RM 35.00");
             Assert.Contains("RM 35.00", page);
             Assert.Contains("row: RM 20 LINK CREDIT", page);
         }
@@ -78,7 +78,7 @@ namespace DravoDor.Tests
         public void AnUnpaidTopUpOnThePaymentPageClosesTheTopUpAndAsksThePageForTheChosenAmount()
         {
             using var d = Member("aisyah.rahman@mail.example", s => s.MemberByEfid("EF1001").enableLinkCredit = "1");
-            d.Tap("icon_menu.png");
+            Assert.DoesNotContain("Link Credit RM", d.Tap("icon_menu.png"));   // no balance, no credit line
             d.Tap("row: My Link Credit");
             d.Tap("<Top Up Link Credit>");
             d.Tap("RM 100");

@@ -14,12 +14,12 @@ namespace DravoDor.Tests
         static string Post(Device d, string path, Dictionary<string, string> form) =>
             new HttpClient().PostAsync(d.Url + path, new FormUrlEncodedContent(form)).Result.Content.ReadAsStringAsync().Result;
 
-        /// <summary>Another phone of the member unlocks a bike (the path RideTrackingTests runs through the app).</summary>
-        static void Unlock(Device d, string efid, string qr)
+        /// <summary>Another phone of the member unlocks a bike (the path RideTrackingTests runs through the app); the ride's orderno.</summary>
+        static string Unlock(Device d, string efid, string qr)
         {
             string req = $"{{\"efid\":\"{efid}\",\"qrcode\":\"{qr}\"";
             var key = Regex.Match(Post(d, "/api/ride/voice", new() { ["reqdata"] = req + "}" }), "\"openKey\":\"(\\w+)\"").Groups[1].Value;
-            Post(d, "/api/ride/open", new() { ["reqdata"] = req + $",\"openKey\":\"{key}\"}}" });
+            return Regex.Match(Post(d, "/api/ride/open", new() { ["reqdata"] = req + $",\"openKey\":\"{key}\"}}" }), "\"orderno\":\"(\\w+)\"").Groups[1].Value;
         }
 
         /// <summary>The screen once it shows the text: the app goes on working after the phone settles.</summary>
@@ -191,7 +191,14 @@ namespace DravoDor.Tests
         [Fact]
         public void RideHistoryGoesByMonthAndOpensARideWithItsStations()
         {
-            using (var d = LogIn("mei.ong@elnetor.com", "mei123", x => { Unlock(x, "EF1003", "ELNETOR-0105"); ServerHost.Dock("105", "1"); }))
+            using (var d = LogIn("mei.ong@elnetor.com", "mei123", x =>
+            {
+                var ride = Unlock(x, "EF1003", "ELNETOR-0105");
+                // The member's tracking phone posts the ride's positions.
+                foreach (var (lat, lng) in new[] { ("3.1466", "101.711"), ("3.15", "101.7125"), ("3.1545", "101.714") })
+                    Post(x, "/public/ridelocation", new() { ["efid"] = "EF1003", ["rideid"] = ride, ["lat"] = lat, ["long"] = lng });
+                ServerHost.Dock("105", "1");
+            }))
             {
                 d.Tap("icon_menu.png");
                 d.Tap("row: Ride History");
@@ -203,7 +210,8 @@ namespace DravoDor.Tests
                 d.Tap(">>");
                 Assert.Equal(month, d.Run("wait 1"));   // not past this month
                 d.Tap("RM0.00");
-                Assert.Matches(@"From:\s+Bukit Bintang\s+To:\s+KLCC Park\s+Distance:\s+0.00", d.See("Distance:"));
+                Assert.Contains("route: 3 points, 3.1466,101.711 to 3.1545,101.714", d.See("route:"));
+                Assert.Matches(@"From:\s+Bukit Bintang\s+To:\s+KLCC Park\s+Distance:\s+0.94", d.Screen);
             }
         }
     }

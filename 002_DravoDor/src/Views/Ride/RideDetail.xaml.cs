@@ -5,6 +5,8 @@ using DravoDor;
 using DravoDor.Models;
 using FFImageLoading.Forms;
 using System;
+using System.Linq;
+using Xamarin.Forms.Maps;
 
 namespace DravoDor.Views.Ride
 {
@@ -14,6 +16,8 @@ namespace DravoDor.Views.Ride
 
         private MyRidesViewModel vm;
         public string RideId { get; set; }
+        // The route's coordinates arrive as strings with '.' decimals, as on MainPage.
+        System.Globalization.CultureInfo culture = new System.Globalization.CultureInfo("en");
 
         public RideDetail(MyRidesViewModel vmd, MyRideDetail mRideDetail, string mTitle="" , bool showBar = true, bool showClose = false)
         {
@@ -66,7 +70,27 @@ namespace DravoDor.Views.Ride
 
         private void Vm_PropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-               
+            try
+            {
+                // A loaded route replaces the drawn one: its points in order as one line, and the
+                // map moved to show them all. A route with no points draws nothing.
+                if (e.PropertyName == "RideRouteDetail")
+                {
+                    customMap.MapElements.Clear();
+                    var route = new Polyline();
+                    foreach (RideRouteDetail point in vm.RideRouteDetail)
+                        route.Geopath.Add(new Position(double.Parse(point.latitude, culture), double.Parse(point.longitude, culture)));
+                    if (route.Geopath.Count == 0)
+                        return;
+                    customMap.MapElements.Add(route);
+                    double south = route.Geopath.Min(p => p.Latitude), north = route.Geopath.Max(p => p.Latitude);
+                    double west = route.Geopath.Min(p => p.Longitude), east = route.Geopath.Max(p => p.Longitude);
+                    customMap.MoveToRegion(new MapSpan(new Position((south + north) / 2, (west + east) / 2), north - south + 0.005, east - west + 0.005));
+                }
+            }
+            catch (Exception ex)
+            {
+            }
         }
 
         protected override void OnDisappearing()
