@@ -105,10 +105,20 @@ namespace DravoDor.Tests
                 Assert.Contains("'Country': Indonesia", profile);
 
                 d.Tap("Edit My Profile");
+                d.Type("First Name", "Nur \"Aisyah\"");
                 d.Type("Phone Number", "0111111111");
                 profile = d.Tap("<Update>");
                 Assert.Contains("0111111111", profile);
                 Assert.Contains("'Country': Indonesia", profile);
+                Assert.Equal("Nur \"Aisyah\"", ServerHost.StoreOf(d.Server).MemberByEmail("aisyah.rahman@mail.example").firstName);
+
+                // With the server gone, the update and the profile reload each say so.
+                d.Server.StopAsync().Wait();
+                d.Tap("Edit My Profile");
+                Assert.Contains("-- Edit Profile --", d.Tap("<Update>"));
+                d.Run("answer OK");
+                d.Tap("Cancel");
+                Assert.Contains("-- My Profile --", d.See("-- My Profile --"));
             }
         }
 
@@ -120,11 +130,11 @@ namespace DravoDor.Tests
                 d.Tap("My Emergency Contact");
                 Assert.Contains("Please fill up all the fields.", d.Tap("<Update>"));
                 d.Run("answer OK");
-                d.Type("First Name", "Rahman Ali");
+                d.Type("First Name", "Rahman \"Ali\"");
                 d.Type("Phone Number", "0125556666");
                 d.Tap("<Update>");
                 var contact = d.Tap("My Emergency Contact");
-                Assert.Contains("Rahman Ali", contact);
+                Assert.Contains("Rahman \"Ali\"", contact);
                 Assert.Contains("0125556666", contact);
             }
         }

@@ -77,7 +77,7 @@ namespace DravoDor.Tests
         [Fact]
         public void AnUnpaidTopUpOnThePaymentPageClosesTheTopUpAndAsksThePageForTheChosenAmount()
         {
-            using var d = Member("aisyah.rahman@mail.example", s => s.MemberByEfid("EF1001").enableLinkCredit = "1");
+            using var d = Member("aisyah.rahman@mail.example", s => { s.MemberByEfid("EF1001").enableLinkCredit = "1"; s.MemberByEfid("EF1001").nickname = null; });
             Assert.DoesNotContain("Link Credit RM", d.Tap("icon_menu.png"));   // no balance, no credit line
             d.Tap("row: My Link Credit");
             d.Tap("<Top Up Link Credit>");
@@ -140,6 +140,28 @@ namespace DravoDor.Tests
             Assert.StartsWith("Jalan Bukit Bintang", report.location);
             Assert.EndsWith("/public/report/photos/" + store.Photos.Single().Id, report.imageURL);
             Assert.Equal(File.ReadAllBytes(photo), store.Photos.Single().Bytes);
+
+            // A photo taken and removed again is not sent (the report closes back to the menu).
+            d.Tap("New Report");
+            d.Tap("CurrentlocationMain_80x80.png");
+            d.Tap("Please Select Issue Encountered");
+            d.Run("answer Station Issue");
+            d.Tap("Upload Photo");
+            d.Run("answer Camera");
+            d.Run("photo " + photo);
+            d.Tap("] X");
+            Assert.Contains("has been received.", d.Tap("<Submit>"));
+            d.Run("answer OK");
+            Assert.Equal(2, store.Reports.Count);
+            Assert.Single(store.Photos);
+
+            // With the server gone, a report says it was not sent.
+            d.Tap("New Report");
+            d.Type("Location/Address", "KLCC");
+            d.Tap("Please Select Issue Encountered");
+            d.Run("answer Station Issue");
+            d.Server.StopAsync().Wait();
+            Assert.Contains("Error Submitting Report", d.Tap("<Submit>"));
         }
 
         [Fact]

@@ -27,8 +27,9 @@ namespace DravoDor.Tests
                 device.Run("gps 3.1545 101.7140");
                 device.Run("gps 3.1550 101.7142"); // 60 m on: kept
                 device.Run("gps 3.1580 101.7160"); // 380 m on: dropped
+                device.Run("gps 3.1582 101.7161"); // 25 m on from there: kept
                 device.Run("wait 1");
-                Assert.Equal(new[] { 3.1545, 3.1550 }, ride.Route.Select(p => p[0]));
+                Assert.Equal(new[] { 3.1545, 3.1550, 3.1582 }, ride.Route.Select(p => p[0]));
 
                 // Off the home page, whose own ride poll stops, the next fix finds the bike docked.
                 device.Tap("icon_menu.png");

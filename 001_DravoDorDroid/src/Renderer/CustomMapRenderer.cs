@@ -126,10 +126,10 @@ namespace DravoDor.Droid.Renderer
                 }
                 else
                 {
-                    // Status below 1.17 means maintenance. This parse is outside the try, so a
-                    // non-LP, non-MyLocation snippet with fewer than four fields or a non-numeric
-                    // status throws.
-                    if (double.Parse(rt[3], CultureInfo.InvariantCulture) < 1.17)
+                    // Status below 1.17 means maintenance. A non-LP, non-MyLocation snippet with
+                    // fewer than four fields or a non-numeric status gets the station layout, as
+                    // CreateMarker gives it the generic icon.
+                    if (rt.Length > 3 && double.TryParse(rt[3], NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double status) && status < 1.17)
                     {
                         view = inflater.Inflate(Resource.Layout.MarkerView_Station_Maintenance, null);
                     }

@@ -28,9 +28,8 @@ namespace DravoDor.Controls
 
         public virtual void OnInfoClick()
         {
-            // Throws if nothing has subscribed to OnInfoClicked, since the event is raised without
-            // a null check.
-            OnInfoClicked(this,new EventArgs());
+            // Raised only when something has subscribed to OnInfoClicked.
+            OnInfoClicked?.Invoke(this,new EventArgs());
         }
     
         public event EventHandler OnInfoClicked;

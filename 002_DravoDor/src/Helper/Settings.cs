@@ -2,6 +2,7 @@ namespace DravoDor.Helper
 {
     using System;
     using System.ComponentModel;
+    using System.Globalization;
     using System.Collections.ObjectModel;
     using System.Threading.Tasks;
 
@@ -500,7 +501,7 @@ namespace DravoDor.Helper
         }
 
         /// <summary>
-        /// Last position sent during a ride. Both values at exactly 0.0 mean "none yet" to
+        /// Last position seen during a ride. Both values at exactly 0.0 mean "none yet" to
         /// CheckRideStatus. Within this class only CheckRideStatus writes them, and CompleteRide
         /// leaves them in place, so they carry over to the next ride.
         /// </summary>
@@ -615,14 +616,14 @@ namespace DravoDor.Helper
 
 
 
-                    // Coordinates are formatted with the current culture, so the decimal separator
-                    // follows the device settings.
+                    // Coordinates are formatted with the invariant culture, so the decimal
+                    // separator is a dot whatever the device settings.
                     var contentPost = new FormUrlEncodedContent(new[]
                     {
                     new KeyValuePair<string, string>("efid", EFID ?? ""),
                     new KeyValuePair<string, string>("rideid", RideId ?? ""),
-                    new KeyValuePair<string, string>("lat", Latitude.ToString() ?? ""),
-                    new KeyValuePair<string, string>("long",   Longitude.ToString() ?? ""),
+                    new KeyValuePair<string, string>("lat", Latitude.ToString(CultureInfo.InvariantCulture) ?? ""),
+                    new KeyValuePair<string, string>("long",   Longitude.ToString(CultureInfo.InvariantCulture) ?? ""),
                     new KeyValuePair<string, string>("platform", "Android")
                 });
 
@@ -639,9 +640,9 @@ namespace DravoDor.Helper
                             if (jsonData.error == "0")
                             {
                                 // Sent only after the backend has accepted the position. Listeners
-                                // receive "lat,lon" as one string, for example "59.91,10.75" under
-                                // a culture that uses a dot.
-                                MessagingService.Current.SendMessage(MessageKeys.BackgroundLocationChanged, Latitude.ToString() + "," + Longitude.ToString());
+                                // receive "lat,lon" as one string, for example "59.91,10.75",
+                                // with a dot under any culture.
+                                MessagingService.Current.SendMessage(MessageKeys.BackgroundLocationChanged, Latitude.ToString(CultureInfo.InvariantCulture) + "," + Longitude.ToString(CultureInfo.InvariantCulture));
                             }
                             else
                             {
@@ -681,7 +682,7 @@ namespace DravoDor.Helper
             try
             {
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
 
                  // Every check waits 200 ms before building the request.
@@ -732,17 +733,17 @@ namespace DravoDor.Helper
                                 // Distance in kilometres from the last sent point.
                                 double Distance = Location.CalculateDistance(LastRideLat, LastRideLong, Latitude, Longitude, DistanceUnits.Kilometers);
                                 
-                                // Only moves under 0.2 km from the last sent point are stored and
-                                // sent. With the last point at 59.9000,10.7500, a fix at
-                                // 59.9010,10.7500 is about 0.11 km away and is sent. A fix at
-                                // 59.9030,10.7500 is about 0.33 km away and is not sent, and the
-                                // last point stays where it was.
+                                // Only moves under 0.2 km from the last point are sent. With the
+                                // last point at 59.9000,10.7500, a fix at 59.9010,10.7500 is about
+                                // 0.11 km away and is sent. A fix at 59.9030,10.7500 is about
+                                // 0.33 km away and is not sent, but becomes the last point, so the
+                                // fixes after it are measured from there.
                                 if (Distance < 0.2)
                                 {
-                                    LastRideLong = Longitude;
-                                    LastRideLat = Latitude;
                                     PushLocationToServer(RideId, Latitude, Longitude);
                                 }
+                                LastRideLong = Longitude;
+                                LastRideLat = Latitude;
                             }
 
                            
@@ -774,8 +775,8 @@ namespace DravoDor.Helper
         }
 
         /// <summary>
-        /// Registers a new ride under the given id and order number. async void with every error
-        /// swallowed, and skipped when EFID is empty.
+        /// Registers a new ride under the given id and order number. async void; a failed request
+        /// is shown as an alert. Skipped when EFID is empty.
         /// </summary>
         public async void CreateNewRide(string rideId, string OrderNo)
         {
@@ -830,7 +831,12 @@ namespace DravoDor.Helper
                     }
                     catch (Exception ex)
                     {
-
+                        MessagingService.Current.SendMessage(MessageKeys.Message, new MessagingServiceAlert
+                        {
+                            Title = "Ride",
+                            Message = "Error: " + ex.Message,
+                            Cancel = "OK"
+                        });
                     }
                     
 

@@ -63,7 +63,7 @@ namespace DravoDor.Views.Account
             try
             {
                 IsBusy = true;
-                System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
+                using System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
 
                 await Task.Delay(200);
@@ -163,7 +163,12 @@ namespace DravoDor.Views.Account
                 }
                 catch (Exception ex)
                 {
-
+                    MessagingService.Current.SendMessage<MessagingServiceAlert>("message", new MessagingServiceAlert
+                        {
+                            Title = "My Profile",
+                            Message = "Error: " + ex.Message,
+                            Cancel = "OK"
+                        });
                 }
 
             }
@@ -193,7 +198,7 @@ namespace DravoDor.Views.Account
             try
             {
                 IsBusy = true;
-                System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
+                using System.Net.Http.HttpClient client = new System.Net.Http.HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
 
                 await Task.Delay(200);
@@ -244,7 +249,12 @@ namespace DravoDor.Views.Account
                 }
                 catch (Exception ex)
                 {
-
+                    MessagingService.Current.SendMessage<MessagingServiceAlert>("message", new MessagingServiceAlert
+                        {
+                            Title = "My Profile",
+                            Message = "Error: " + ex.Message,
+                            Cancel = "OK"
+                        });
                 }
 
             }

@@ -44,7 +44,7 @@ namespace DravoDor.Views.Login
 
                 // simulate network request delay
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
                 await Task.Delay(200);
 
@@ -89,9 +89,24 @@ namespace DravoDor.Views.Login
                             });
                         }
                     }
+                    else
+                    {
+                        MessagingService.Current.SendMessage<MessagingServiceAlert>("message", new MessagingServiceAlert
+                        {
+                            Title = "Reset Password",
+                            Message = "Error",
+                            Cancel = "OK"
+                        });
+                    }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessagingService.Current.SendMessage<MessagingServiceAlert>("message", new MessagingServiceAlert
+                    {
+                        Title = "Reset Password",
+                        Message = "Error: " + ex.Message,
+                        Cancel = "OK"
+                    });
                 }
 
             }

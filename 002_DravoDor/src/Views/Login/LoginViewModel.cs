@@ -46,7 +46,7 @@ namespace DravoDor.Views.Login
 
                 IsBusy = true;
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 // Replies longer than 256000 bytes make reading the content throw, which the inner
                 // catch shows as an error alert.
                 client.MaxResponseContentBufferSize = 256000;
@@ -77,10 +77,9 @@ namespace DravoDor.Views.Login
                         // server's msg text.
                         if (jsonData.code == "0")
                         {
-                            // A success code with an empty efid is treated as a failed login; only
-                            // a non-empty efid is stored. A null efid also passes this check and
-                            // gets stored.
-                            if (jsonData.resdata.efid != "")
+                            // A success code with an empty or null efid is treated as a failed
+                            // login; only a non-empty efid is stored.
+                            if (!string.IsNullOrEmpty(jsonData.resdata.efid))
                             {
                                 Settings.Current.EFID = jsonData.resdata.efid;
                                 Settings.Current.Email = jsonData.resdata.email;
@@ -176,7 +175,7 @@ namespace DravoDor.Views.Login
 
                 IsBusy = true;
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
 
                 await Task.Delay(200);
@@ -260,7 +259,12 @@ namespace DravoDor.Views.Login
                 }
                 catch (Exception ex)
                 {
-
+                    MessagingService.Current.SendMessage("message", new MessagingServiceAlert
+                    {
+                        Title = "Login",
+                        Message = "Error Obtaining User Profile ",
+                        Cancel = "OK"
+                    });
                 }
 
             }

@@ -245,7 +245,7 @@ namespace DravoDor.Views.Main
             {
                 TextColor = accent,
                 FontAttributes = FontAttributes.Bold,
-                Font = ParseFont("Regular, 16"),
+                Font = ParseFont("Bold, 16"),
                 VerticalOptions = LayoutOptions.Center,
                 VerticalTextAlignment = TextAlignment.Center,
                 FontFamily = AndroidFont(BoldFont)
@@ -276,7 +276,7 @@ namespace DravoDor.Views.Main
             {
                 TextColor = accent,
                 FontAttributes = FontAttributes.Bold,
-                Font = ParseFont("Regular, 14"),
+                Font = ParseFont("Bold, 14"),
                 FontFamily = AndroidFont(BoldFont)
             };
             bikeNoLabel.SetBinding(Label.TextProperty, "CurrentBikeNo");
@@ -300,7 +300,7 @@ namespace DravoDor.Views.Main
             {
                 TextColor = darkText,
                 FontAttributes = FontAttributes.Bold,
-                Font = ParseFont("Regular, 14")
+                Font = ParseFont("Bold, 14")
             };
             durationLabel.SetBinding(Label.TextProperty, "CurrentBikeDuration");
             Grid.SetColumn(durationLabel, 1);
@@ -326,7 +326,7 @@ namespace DravoDor.Views.Main
                 HorizontalOptions = LayoutOptions.FillAndExpand,
                 TextColor = Color.White,
                 FontAttributes = FontAttributes.Bold,
-                Font = ParseFont("Regular, 14"),
+                Font = ParseFont("Bold, 14"),
                 FontFamily = AndroidFont(BoldFont)
             });
             dockingFrame.Content = dockingStack;

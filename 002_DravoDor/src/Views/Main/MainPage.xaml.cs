@@ -21,6 +21,7 @@ namespace DravoDor.Views.Main
         /// back to true in OnAppearing before a new timer starts.
         /// </summary>
         bool StartTimer = false;
+        int TimerCount = 0;
         MainPageViewModel vm;
         /// <summary>
         /// Coordinates and voltage arrive as strings; parsing with a fixed "en" culture keeps '.'
@@ -337,13 +338,14 @@ namespace DravoDor.Views.Main
             // and ride.
             int intMinLoop = 0;
             StartTimer = true;
-            // A new timer starts on every appearance. An older timer reads the same StartTimer
-            // field, so if the page comes back before a tick sees false, both timers keep running.
+            // A new timer starts on every appearance. An older timer stops at its next tick even
+            // if the page came back before it saw StartTimer false, so only the newest one runs.
+            int timer = ++TimerCount;
             Device.StartTimer(TimeSpan.FromSeconds(2), () =>
             {
                 try
                 {
-                    if (StartTimer)
+                    if (StartTimer && timer == TimerCount)
                     {
                         if (vm != null)
                         {

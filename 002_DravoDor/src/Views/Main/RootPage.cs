@@ -104,15 +104,22 @@ namespace DravoDor.Views.Main
 					}
 					catch (Exception)
 					{
-						var position = await Geolocation.GetLastKnownLocationAsync();
-						// With no last known location, the stored coordinates stay as they were
-						// and no PositionChanged is sent.
-						if (position != null)
+						try
 						{
-							Settings.Current.Latitude = position.Latitude;
-							Settings.Current.Longitude = position.Longitude;
+							var position = await Geolocation.GetLastKnownLocationAsync();
+							// With no last known location, the stored coordinates stay as they were
+							// and no PositionChanged is sent.
+							if (position != null)
+							{
+								Settings.Current.Latitude = position.Latitude;
+								Settings.Current.Longitude = position.Longitude;
 
-							MessagingService.Current.SendMessage("PositionChanged");
+								MessagingService.Current.SendMessage("PositionChanged");
+							}
+						}
+						catch (Exception)
+						{
+							// Without location rights or service the stored coordinates stay as they were.
 						}
 					}
 				});

@@ -76,7 +76,7 @@ namespace DravoDor.Views.MyPackages
             {
                 IsBusy = true;
 
-                HttpClient client = new HttpClient();
+                using HttpClient client = new HttpClient();
                 // A response over 256000 bytes makes the read throw; the inner catch swallows it
                 // and the list stays unchanged.
                 client.MaxResponseContentBufferSize = 256000;

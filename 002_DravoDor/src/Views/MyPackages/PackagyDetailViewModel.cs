@@ -59,7 +59,7 @@ namespace DravoDor.Views.MyPackages
             try
             {
                 IsBusy = true;
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 // Responses larger than 250 KB (1024 * 250 bytes) make the read throw, and that
                 // exception is swallowed below.
                 client.MaxResponseContentBufferSize = 1024 * 250;
@@ -114,7 +114,7 @@ namespace DravoDor.Views.MyPackages
             try
             {
                 IsBusy = true;
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 client.MaxResponseContentBufferSize = 1024 * 250;
                 await Task.Delay(200);
                 var uri = new Uri(string.Format(Settings.ServerUrl + $"/api/package/clear", string.Empty));

@@ -381,11 +381,11 @@ namespace DravoDor.Views.Packages
                 if (_IsInsuranceSelected)
                 {
                     dblSelectedInsuranceFee = _dblInsuranceFee;
-                    dblTotalFee = dblPackageFee + dblSelectedInsuranceFee;
+                    dblTotalFee = dblAuthFee + dblPackageFee + dblSelectedInsuranceFee;
                 }
                 else {
                     dblSelectedInsuranceFee = 0.0;
-                    dblTotalFee = dblPackageFee;
+                    dblTotalFee = dblAuthFee + dblPackageFee;
                 }
             }
         }
@@ -805,7 +805,7 @@ namespace DravoDor.Views.Packages
          new KeyValuePair<string, string>("pid2", "YOUR_PARTNER_ID"),
                  new KeyValuePair<string, string>("sign", "111"),
          new KeyValuePair<string, string>("opentime", "1476253810"),
-         new KeyValuePair<string, string>("reqdata", "{\"customerId\":\"" + Settings.Current.StripeCustomerID + "\", \"email\":\"" + Settings.Current.Email + "\",  \"name\":\"" + Settings.Current.NickName + "\",  \"phone\":\"" + Settings.Current.Mobile + "\",  \"efid\":\"" + Settings.Current.EFID + "\"}")
+         new KeyValuePair<string, string>("reqdata", JsonConvert.SerializeObject(new { customerId = Settings.Current.StripeCustomerID ?? "", email = Settings.Current.Email ?? "", name = Settings.Current.NickName ?? "", phone = Settings.Current.Mobile ?? "", efid = Settings.Current.EFID ?? "" }))
                 });
 
                 try
@@ -862,6 +862,7 @@ namespace DravoDor.Views.Packages
             }
             finally
             {
+                IsBusy = false;
             }
 
 
@@ -894,7 +895,7 @@ namespace DravoDor.Views.Packages
                  new KeyValuePair<string, string>("pid2", "YOUR_PARTNER_ID"),
                  new KeyValuePair<string, string>("sign", "111"),
          new KeyValuePair<string, string>("opentime", "1476253810"),
-                 new KeyValuePair<string, string>("reqdata", "{\"customerId\":\"" + Settings.Current.StripeCustomerID + "\", \"amount\":\"" + dblTotalFee.ToString() + "\", \"stripe_customer_id\":\"\",  \"email\":\"" + Settings.Current.Email + "\",  \"name\":\"" + Settings.Current.NickName + "\",  \"phone\":\"" + Settings.Current.Mobile + "\",  \"efid\":\"" + Settings.Current.EFID + "\"}")
+                 new KeyValuePair<string, string>("reqdata", JsonConvert.SerializeObject(new { customerId = Settings.Current.StripeCustomerID ?? "", amount = dblTotalFee.ToString(), stripe_customer_id = "", email = Settings.Current.Email ?? "", name = Settings.Current.NickName ?? "", phone = Settings.Current.Mobile ?? "", efid = Settings.Current.EFID ?? "" }))
                 });
 
                 try
@@ -974,6 +975,7 @@ namespace DravoDor.Views.Packages
             }
             finally
             {
+                IsBusy = false;
             }
 
 
@@ -1162,7 +1164,7 @@ namespace DravoDor.Views.Packages
               new KeyValuePair<string, string>("pid2", "YOUR_PARTNER_ID"),
               new KeyValuePair<string, string>("sign", "111"),
               new KeyValuePair<string, string>("opentime", "1476253810"),
-              new KeyValuePair<string, string>("reqdata", "{\"promoCode\":\"" + PromoCode + "\"}")
+              new KeyValuePair<string, string>("reqdata", JsonConvert.SerializeObject(new { promoCode = PromoCode ?? "" }))
                 });
 
                 try
@@ -1441,6 +1443,12 @@ namespace DravoDor.Views.Packages
                 }
                 catch (Exception ex)
                 {
+                    MessagingService.Current.SendMessage<MessagingServiceAlert>("message", new MessagingServiceAlert
+                    {
+                        Title = "Package Purchase",
+                        Message = "Error Purchasing Package: " + ex.Message,
+                        Cancel = "OK"
+                    });
                 }
             }
             catch (Exception ex)
@@ -1535,6 +1543,12 @@ namespace DravoDor.Views.Packages
                 }
                 catch (Exception ex)
                 {
+                    MessagingService.Current.SendMessage<MessagingServiceAlert>("message", new MessagingServiceAlert
+                    {
+                        Title = "Package Purchase",
+                        Message = "Error Purchasing Package: " + ex.Message,
+                        Cancel = "OK"
+                    });
                 }
             }
             catch (Exception ex)
@@ -1578,7 +1592,7 @@ namespace DravoDor.Views.Packages
               new KeyValuePair<string, string>("pid2", "YOUR_PARTNER_ID"),
               new KeyValuePair<string, string>("sign", "111"),
               new KeyValuePair<string, string>("opentime", "1476253810"),
-					new KeyValuePair<string, string>("reqdata", "{\"efid\":\"" + Settings.Current.EFID + "\",\"sex\":\"" + Settings.Current.Sex + "\",\"nickname\":\"" + Settings.Current.FirstName + " " + Settings.Current.LastName + "\",\"nationality\":\"" + Settings.Current.Nationality + "\",\"birth\":\"" + Settings.Current.DOB + "\",\"certType\":\"" + Settings.Current.CertType + "\",\"certNo\":\"" + IdentityNo + "\",\"firtname\":\"" + Settings.Current.FirstName + "\",\"lastname\":\"" + Settings.Current.LastName + "\",\"mobile\":\"" + Settings.Current.Mobile + "\",\"emMobile\":\"" + EmMobile + "\",\"emName\":\"" + EmName + "\"}")
+					new KeyValuePair<string, string>("reqdata", JsonConvert.SerializeObject(new { efid = Settings.Current.EFID ?? "", sex = Settings.Current.Sex ?? "", nickname = Settings.Current.FirstName + " " + Settings.Current.LastName, nationality = Settings.Current.Nationality ?? "", birth = Settings.Current.DOB ?? "", certType = Settings.Current.CertType ?? "", certNo = IdentityNo ?? "", firtname = Settings.Current.FirstName ?? "", lastname = Settings.Current.LastName ?? "", mobile = Settings.Current.Mobile ?? "", emMobile = EmMobile ?? "", emName = EmName ?? "" }))
                 });
 
                 try

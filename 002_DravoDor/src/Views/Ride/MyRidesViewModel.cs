@@ -97,7 +97,7 @@ namespace DravoDor.Views.Ride
             {
                 IsBusy = true;
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 // A response over 256000 bytes makes the read throw, which the catch below
                 // absorbs, leaving the list unchanged.
                 client.MaxResponseContentBufferSize = 256000;
@@ -155,7 +155,7 @@ namespace DravoDor.Views.Ride
             {
                 IsBusy = true;
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
                 await Task.Delay(200);
                 var uri = new Uri(string.Format(Settings.ServerUrl + "/api/member/packageRidelist", ""));
@@ -208,7 +208,7 @@ namespace DravoDor.Views.Ride
             {
                 IsBusy = true;
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
                 await Task.Delay(200);
                 // Both the member's EFID and the ride id go into the path, so each must be

@@ -74,7 +74,7 @@ namespace DravoDor.Views.Unlock
 
 				IsBusy = true;
 
-	            var client = new HttpClient();
+	            using var client = new HttpClient();
 				client.MaxResponseContentBufferSize = 256000;
 	            await Task.Delay(200);
 
@@ -86,10 +86,9 @@ namespace DravoDor.Views.Unlock
 					new KeyValuePair<string, string>("pid2", "YOUR_PID"),
 					new KeyValuePair<string, string>("sign", "111"),
 					new KeyValuePair<string, string>("opentime", "1476253810"),
-					new KeyValuePair<string, string>("reqdata", "{\"efid\":\"" + strefid + "\"," + 
-                                                      "\"qrcode\":\"" + bikeDetail.qrcode + "\"," +
-                                                      "\"openKey\":\"" + bikeDetail.openKey + "\"," + 
-                                                      "\"timestamp\":\"" + bikeDetail.timestamp + "\",\"type\":\"1\"}")
+					new KeyValuePair<string, string>("reqdata", JsonConvert.SerializeObject(new { efid = strefid ?? "", qrcode = bikeDetail.qrcode ?? "",
+                                                      openKey = bikeDetail.openKey ?? "",
+                                                      timestamp = bikeDetail.timestamp ?? "", type = "1" }))
 				});
 
 				try

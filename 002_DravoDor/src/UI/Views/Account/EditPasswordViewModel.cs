@@ -89,9 +89,9 @@ namespace DravoDor.UI.Views.Account
             {
                 IsBusy = true;
 
-                // Responses over 256000 bytes make the read throw, which the catch below swallows
-                // without an alert.
-                var client = new HttpClient { MaxResponseContentBufferSize = 256000 };
+                // Responses over 256000 bytes make the read throw, which the catch below shows as
+                // an alert.
+                using var client = new HttpClient { MaxResponseContentBufferSize = 256000 };
                 await Task.Delay(200);
 
                 Uri uri = new Uri(string.Format(Settings.ServerUrl + "/api/member/changePwd", string.Empty));
@@ -114,7 +114,7 @@ namespace DravoDor.UI.Views.Account
                 try
                 {
                     var response = await client.PostAsync(uri, contentPost);
-                    // A non-success status does nothing, so the screen stays open with no message.
+                    // A non-success status keeps the screen open with an error alert.
                     if (response.IsSuccessStatusCode)
                     {
                         var content = await response.Content.ReadAsStringAsync();
@@ -135,10 +135,24 @@ namespace DravoDor.UI.Views.Account
                             });
                         }
                     }
+                    else
+                    {
+                        MessagingService.Current.SendMessage("message", new MessagingServiceAlert
+                        {
+                            Title = "Change Password",
+                            Message = "Error",
+                            Cancel = "OK"
+                        });
+                    }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
-                    //Ignore
+                    MessagingService.Current.SendMessage("message", new MessagingServiceAlert
+                    {
+                        Title = "Change Password",
+                        Message = "Error: " + ex.Message,
+                        Cancel = "OK"
+                    });
                 }
             }
 

@@ -32,6 +32,7 @@ namespace DravoDor.UI.Views.Account
                 FirstName = MyProfileDetail.firstName;
                 LastName = MyProfileDetail.lastname;
                 Sex = MyProfileDetail.Sex;
+                SexValue = Sex == "Male" ? "2" : "1";
                 DOB = MyProfileDetail.birth;
                 try
                 {
@@ -216,8 +217,8 @@ namespace DravoDor.UI.Views.Account
                 await Task.Delay(200); //have a delay for better animation.
 
                 var uri = new Uri(string.Format(Settings.ServerUrl + "/api/member/editProfile", string.Empty));
-                // The request body is form-encoded, and reqdata holds a JSON string built by
-                // concatenation. For example, FirstName "Ana" and LastName "Lee" give the nickname
+                // The request body is form-encoded, and reqdata holds the fields as JSON. For
+                // example, FirstName "Ana" and LastName "Lee" give the nickname
                 // "Ana Lee".
                 var contentPost = new FormUrlEncodedContent(new[]
                         {
@@ -225,7 +226,7 @@ namespace DravoDor.UI.Views.Account
                             new KeyValuePair<string, string>("pid2", "YOUR_PARTNER_ID"),
                             new KeyValuePair<string, string>("sign", "111"),
                             new KeyValuePair<string, string>("opentime", "1476253810"),
-                            new KeyValuePair<string, string>("reqdata", "{\"efid\":\"" + Settings.Current.EFID +"\",\"sex\":\"" + SexValue + "\",\"nickname\":\"" + FirstName + " " + LastName + "\",\"nationality\":\"" + CountryCode + "\",\"birth\":\"" + DOB + "\",\"certType\":\"" + CertType + "\",\"certNo\":\"" + Identification + "\",\"firtName\":\"" + FirstName + "\",\"lastName\":\"" + LastName + "\",\"mobile\":\"" + Mobile + "\"}")
+                            new KeyValuePair<string, string>("reqdata", JsonConvert.SerializeObject(new { efid = Settings.Current.EFID ?? "", sex = SexValue ?? "", nickname = FirstName + " " + LastName, nationality = CountryCode ?? "", birth = DOB ?? "", certType = CertType ?? "", certNo = Identification ?? "", firtName = FirstName ?? "", lastName = LastName ?? "", mobile = Mobile ?? "" }))
                         });
 
                 try
@@ -267,7 +268,12 @@ namespace DravoDor.UI.Views.Account
                 }
                 catch (Exception ex)
                 {
-
+                    MessagingService.Current.SendMessage("message", new MessagingServiceAlert
+                    {
+                        Title = "Edit Profile",
+                        Message = "Error: " + ex.Message,
+                        Cancel = "OK"
+                    });
                 }
             }
             catch (Exception ex)
@@ -504,7 +510,7 @@ namespace DravoDor.UI.Views.Account
 
                                 Sex = resultState;
                                 // Any choice other than "Male" maps SexValue to "1", and "Male"
-                                // maps it to "2". SexValue is set only here.
+                                // maps it to "2", as the constructor does for the loaded profile.
                                 if (resultState == "Male")
                                 {
                                     SexValue = "2";

@@ -125,9 +125,9 @@ namespace DravoDor.UI.Views.Account
             try
             {
                 IsBusy = true;
-                var client = new System.Net.Http.HttpClient();
+                using var client = new System.Net.Http.HttpClient();
                 // The limit is 256000 bytes. A larger response makes the read throw, and the inner
-                // catch ends the load with no alert.
+                // catch ends the load with an alert.
                 client.MaxResponseContentBufferSize = 256000;
                 await Task.Delay(200);
                 Uri uri = null;
@@ -152,7 +152,7 @@ namespace DravoDor.UI.Views.Account
 
 
 
-                // Request and parse errors stop here without an alert. The finally block still
+                // Request and parse errors stop here with an alert. The finally block still
                 // clears IsBusy.
                 try
                 {
@@ -214,7 +214,12 @@ namespace DravoDor.UI.Views.Account
                 }
                 catch (System.Exception ex)
                 {
-
+                    MessagingService.Current.SendMessage<MessagingServiceAlert>("message", new MessagingServiceAlert()
+                    {
+                        Title = "My Profile",
+                        Message = "Error: " + ex.Message,
+                        Cancel = "OK"
+                    });
                 }
             }
             catch (Exception ex)
@@ -246,7 +251,7 @@ namespace DravoDor.UI.Views.Account
                     await Navigation.PushModalAsync(MyProfile);
                     break;
                 case "1":
-                    ElneTorNavigationPage EditPassword = new ElneTorNavigationPage(new Views.Account.EditPassword("My Profile", true, true));
+                    ElneTorNavigationPage EditPassword = new ElneTorNavigationPage(new Views.Account.EditPassword("Change Password", true, true));
                     await Navigation.PushModalAsync(EditPassword);
                     break;
                 case "3":

@@ -50,7 +50,7 @@ namespace DravoDor.UI.Views.Account
             try
             {
                 IsBusy = true;
-                var client = new System.Net.Http.HttpClient();
+                using var client = new System.Net.Http.HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
                 await Task.Delay(200);
                 var uri = new Uri(string.Format(Helper.Settings.ServerUrl + "/api/member/editProfile", string.Empty));
@@ -61,7 +61,7 @@ namespace DravoDor.UI.Views.Account
                     new KeyValuePair<string, string>("pid2","YOUR_PID"),
                     new KeyValuePair<string, string>("sign","111"),
                     new KeyValuePair<string, string>("opentime","1476253810"),//timest
-                    new KeyValuePair<string, string>("reqdata","{\"efid\":\"" + DravoDor.Helper.Settings.Current.EFID + "\",\"emName\":\"" + EmFirstName + "\",\"emMobile\":\"" + EmMobile + "\",\"sex\":\"" + DravoDor.Helper.Settings.Current.Sex + "\",\"nickname\":\"" + DravoDor.Helper.Settings.Current.FirstName + " " + DravoDor.Helper.Settings.Current.LastName + "\",\"nationality\":\"" + DravoDor.Helper.Settings.Current.Nationality + "\",\"birth\":\"" + DravoDor.Helper.Settings.Current.DOB + "\",\"certType\":\"" + DravoDor.Helper.Settings.Current.CertType + "\",\"certNo\":\"" + DravoDor.Helper.Settings.Current.CertNo + "\",\"firtname\":\"" + DravoDor.Helper.Settings.Current.FirstName + "\",\"lastname\":\"" + DravoDor.Helper.Settings.Current.LastName + "\",\"mobile\":\"" + DravoDor.Helper.Settings.Current.Mobile + "\"}")
+                    new KeyValuePair<string, string>("reqdata", JsonConvert.SerializeObject(new { efid = DravoDor.Helper.Settings.Current.EFID ?? "", emName = EmFirstName ?? "", emMobile = EmMobile ?? "", sex = DravoDor.Helper.Settings.Current.Sex ?? "", nickname = DravoDor.Helper.Settings.Current.FirstName + " " + DravoDor.Helper.Settings.Current.LastName, nationality = DravoDor.Helper.Settings.Current.Nationality ?? "", birth = DravoDor.Helper.Settings.Current.DOB ?? "", certType = DravoDor.Helper.Settings.Current.CertType ?? "", certNo = DravoDor.Helper.Settings.Current.CertNo ?? "", firtname = DravoDor.Helper.Settings.Current.FirstName ?? "", lastname = DravoDor.Helper.Settings.Current.LastName ?? "", mobile = DravoDor.Helper.Settings.Current.Mobile ?? "" }))
                 }
                 );
                 
@@ -73,6 +73,8 @@ namespace DravoDor.UI.Views.Account
                         SignupInfo jsonData = JsonConvert.DeserializeObject<SignupInfo>(content);
                         if (jsonData.code == "0")
                         {
+                            DravoDor.Helper.Settings.Current.EmName = EmFirstName;
+                            DravoDor.Helper.Settings.Current.EmMobile = EmMobile;
                             await Navigation.PopModalAsync();
                         }
                         else
@@ -85,9 +87,24 @@ namespace DravoDor.UI.Views.Account
                             });
                         }
                     }
+                    else
+                    {
+                        MessagingService.Current.SendMessage("message", new MessagingServiceAlert
+                        {
+                            Title = "Edit Profile",
+                            Message = "Error",
+                            Cancel = "OK"
+                        });
+                    }
                 }
                 catch (Exception e)
                 {
+                    MessagingService.Current.SendMessage("message", new MessagingServiceAlert
+                    {
+                        Title = "Edit Profile",
+                        Message = "Error: " + e.Message,
+                        Cancel = "OK"
+                    });
                 }
             }
             catch (Exception e)

@@ -279,13 +279,13 @@ namespace DravoDor.UI.Views.Issues
         {
 
             // Guards against a second tap while a submit is in flight. It returns false only in
-            // this case; every other path returns true, including failures.
+            // this case; every other path returns true, including failures, which show an alert.
             if (IsBusy) return false;
 
             try
             {
                 IsBusy = true;
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 // A response larger than 256000 bytes fails the read and ends in the catch below.
                 client.MaxResponseContentBufferSize = 256000;
 
@@ -301,8 +301,8 @@ namespace DravoDor.UI.Views.Issues
 		            new KeyValuePair<string, string>("email", UserEmail),
 		            new KeyValuePair<string, string>("mobile", UserMobile),
 		            new KeyValuePair<string, string>("location", ReportLocation ?? ""),
-		            new KeyValuePair<string, string>("lat", Helper.Settings.Current.Latitude.ToString() ?? ""),
-		            new KeyValuePair<string, string>("long", Helper.Settings.Current.Longitude.ToString() ?? ""),
+		            new KeyValuePair<string, string>("lat", Helper.Settings.Current.Latitude.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? ""),
+		            new KeyValuePair<string, string>("long", Helper.Settings.Current.Longitude.ToString(System.Globalization.CultureInfo.InvariantCulture) ?? ""),
 		            new KeyValuePair<string, string>("bike", ReportBikeNo ?? ""),
 		            new KeyValuePair<string, string>("title", IssueType ),
 		            new KeyValuePair<string, string>("description", ReportDescription ?? ""),
@@ -347,8 +347,15 @@ namespace DravoDor.UI.Views.Issues
 
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    FormsToolkit.MessagingService.Current.SendMessage("message",
+                    new FormsToolkit.MessagingServiceAlert()
+                    {
+                        Message = "Error Submitting Report: " + ex.Message,
+                        Cancel = "OK",
+                        Title = "Submit Report"
+                    });
                 }
             }
             catch (Exception)
@@ -395,6 +402,7 @@ namespace DravoDor.UI.Views.Issues
 
                     ShowImagePreview = false;
                     ReportImage = null;
+                    file = null;
                     ShowUpload = true;
                     break;
 
@@ -574,7 +582,8 @@ namespace DravoDor.UI.Views.Issues
                             // does not block the call below.
                             if (file != null)
                             {
-                                ReportImageURL = await UploadImage(file.GetStream());
+                                using (var stream = file.GetStream())
+                                    ReportImageURL = await UploadImage(stream);
                                 // An empty URL is the upload's only failure signal. The break
                                 // stops the report from being sent.
                                 if(ReportImageURL == "")
@@ -619,7 +628,7 @@ namespace DravoDor.UI.Views.Issues
                 IsBusy = true;
                 byte[] data = ReadFully(Path);
 
-                var client = new HttpClient();
+                using var client = new HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
 
                 await Task.Delay(200);
@@ -627,7 +636,7 @@ namespace DravoDor.UI.Views.Issues
                 // The upload path carries the same EFID that is sent as "efid" with the report.
                 var uri = new Uri(string.Format(Helper.Settings.ServerUrl + "/public/report/" + Helper.Settings.Current.EFID +  "/photos", string.Empty));
 
-                var content = new MultipartFormDataContent();
+                using var content = new MultipartFormDataContent();
                 var baContent = new ByteArrayContent(data);
                 // The server reads the file from the "uploads" part. The file name is the same for
                 // every upload.

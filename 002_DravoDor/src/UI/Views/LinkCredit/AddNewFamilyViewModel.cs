@@ -39,7 +39,7 @@ namespace DravoDor.UI.Views.LinkCredit
         }
 
         /// <summary>
-        /// This always returns true, so callers see the outcome only as the modal closing or the
+        /// This always returns true, so callers see the outcome only as the modal closing or an
         /// alert.
         /// </summary>
         public async Task<bool> ExecutePostAddFamilyMemberAsync(bool force = false)
@@ -49,9 +49,9 @@ namespace DravoDor.UI.Views.LinkCredit
 
                 IsBusy = true;
 
-                var client = new HttpClient();
-                // Responses larger than 256,000 bytes make the read throw; the inner catch absorbs
-                // that, so neither navigation nor an alert follows.
+                using var client = new HttpClient();
+                // Responses larger than 256,000 bytes make the read throw; the inner catch shows
+                // that as an alert.
                 client.MaxResponseContentBufferSize = 256000;
                 await Task.Delay(200);
 
@@ -63,7 +63,7 @@ namespace DravoDor.UI.Views.LinkCredit
                    new KeyValuePair<string, string>("pid2", "YOUR_PID"),
                    new KeyValuePair<string, string>("sign", "111"),
                    new KeyValuePair<string, string>("opentime", "1476253810"),
-                   new KeyValuePair<string, string>("reqdata", "{\"efid\":\"" + Settings.Current.EFID + "\",\"familymemberemail\":\"" + FamilyEmail + "\"}")
+                   new KeyValuePair<string, string>("reqdata", JsonConvert.SerializeObject(new { efid = Settings.Current.EFID ?? "", familymemberemail = FamilyEmail ?? "" }))
                 });
 
                 try
@@ -96,8 +96,14 @@ namespace DravoDor.UI.Views.LinkCredit
                         }
                     }
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    MessagingService.Current.SendMessage("message", new MessagingServiceAlert
+                    {
+                        Title = "Add Family Member",
+                        Message = "Error: " + ex.Message,
+                        Cancel = "OK"
+                    });
                 }
 
             }

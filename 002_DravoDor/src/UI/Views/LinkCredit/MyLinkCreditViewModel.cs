@@ -62,8 +62,8 @@ namespace DravoDor.UI.Views.LinkCredit
             get {
                 if (MyProfileDetail != null)
                 {
-                    // Throws if the loaded profile has a null nickname.
-                    return MyProfileDetail.nickname.ToUpper();
+                    // A loaded profile with no nickname gives "".
+                    return MyProfileDetail.nickname?.ToUpper() ?? "";
                 }else  return ""; }
             set { SetProperty(ref _MyName, value); }
         }
@@ -133,9 +133,9 @@ namespace DravoDor.UI.Views.LinkCredit
             try
             {
                 IsBusy = true;
-                var client = new HttpClient();
-                // Responses larger than 256000 bytes make the read fail, and that failure is
-                // swallowed by the catch below.
+                using var client = new HttpClient();
+                // Responses larger than 256000 bytes make the read fail, and the catch below shows
+                // that failure as an alert.
                 client.MaxResponseContentBufferSize = 256000;
                 await Task.Delay(200);
                 Uri uri = new Uri(string.Format(Helper.Settings.ServerUrl + "/api/member/profile", string.Empty));
@@ -226,6 +226,12 @@ namespace DravoDor.UI.Views.LinkCredit
                 }
                 catch (Exception ex)
                 {
+                    MessagingService.Current.SendMessage<MessagingServiceAlert>("message", new MessagingServiceAlert
+                    {
+                        Title = "My Profile",
+                        Message = "Error: " + ex.Message,
+                        Cancel = "OK"
+                    });
                 }
 
             }
@@ -300,6 +306,12 @@ namespace DravoDor.UI.Views.LinkCredit
                 }
                 catch (Exception ex)
                 {
+                    MessagingService.Current.SendMessage<MessagingServiceAlert>("message", new MessagingServiceAlert
+                    {
+                        Title = "My Profile",
+                        Message = "Error: " + ex.Message,
+                        Cancel = "OK"
+                    });
                 }
             }
             catch (Exception ex)

@@ -240,6 +240,12 @@ namespace DravoDor.UI.Views.LinkCredit
                 catch (Exception Hex)
                 {
                     Exception ex = Hex.GetBaseException();
+                    MessagingService.Current.SendMessage<MessagingServiceAlert>(MessageKeys.Message, new MessagingServiceAlert
+                    {
+                        Title = "Topup Purchase",
+                        Message = "Error topping up credit: " + ex.Message,
+                        Cancel = "OK",
+                    });
                 }
 
             }
@@ -275,7 +281,7 @@ namespace DravoDor.UI.Views.LinkCredit
                     new KeyValuePair<string, string>("pid2", "YOUR_PARTNER_ID"),
                     new KeyValuePair<string, string>("sign", "111"),
                     new KeyValuePair<string, string>("opentime", "1476253810"),
-                    new KeyValuePair<string, string>("reqdata", "{\"customerId\":\"" + Settings.Current.StripeCustomerID + "\", \"email\":\"" + Settings.Current.Email + "\",  \"name\":\"" + Settings.Current.NickName + "\",  \"phone\":\"" + Settings.Current.Mobile + "\",  \"efid\":\"" + Settings.Current.EFID + "\"}")
+                    new KeyValuePair<string, string>("reqdata", JsonConvert.SerializeObject(new { customerId = Settings.Current.StripeCustomerID ?? "", email = Settings.Current.Email ?? "", name = Settings.Current.NickName ?? "", phone = Settings.Current.Mobile ?? "", efid = Settings.Current.EFID ?? "" }))
 
                 });
                 try
@@ -333,6 +339,10 @@ namespace DravoDor.UI.Views.LinkCredit
             {
 
             }
+            finally
+            {
+                IsBusy = false;
+            }
             return true;
         }
 
@@ -354,7 +364,7 @@ namespace DravoDor.UI.Views.LinkCredit
                     new KeyValuePair<string, string>("pid2", "YOUR_PARTNER_ID"),
                     new KeyValuePair<string, string>("sign", "111"),
                     new KeyValuePair<string, string>("opentime", "1476253810"),
-                    new KeyValuePair<string, string>("reqdata", "{\"customerId\":\"" + Settings.Current.StripeCustomerID + "\", \"amount\":\"" + dblTotalFee.ToString() + "\", \"stripe_customer_id\":\"\",  \"email\":\"" + Settings.Current.Email + "\",  \"name\":\"" + Settings.Current.NickName + "\",  \"phone\":\"" + Settings.Current.Mobile + "\",  \"efid\":\"" + Settings.Current.EFID + "\"}")
+                    new KeyValuePair<string, string>("reqdata", JsonConvert.SerializeObject(new { customerId = Settings.Current.StripeCustomerID ?? "", amount = dblTotalFee.ToString(), stripe_customer_id = "", email = Settings.Current.Email ?? "", name = Settings.Current.NickName ?? "", phone = Settings.Current.Mobile ?? "", efid = Settings.Current.EFID ?? "" }))
                 });
 
                 try
@@ -427,6 +437,10 @@ namespace DravoDor.UI.Views.LinkCredit
             catch (Exception ex)
             {
 
+            }
+            finally
+            {
+                IsBusy = false;
             }
             return true;
         }

@@ -15,7 +15,8 @@ namespace DravoDor.UI.Views.Main
         public RootPageIOS()
         {
             NavigationPage.SetHasNavigationBar(this, false);
-            Children.Add(new ElneTorNavigationPage(new MainPage()));
+            pages = new Dictionary<int, ElneTorNavigationPage> { { 0, new ElneTorNavigationPage(new MainPage()) } };
+            Children.Add(pages[0]);
 
             // Unsubscribe before subscribing so that building this page again does not register a
             // second handler for the message.
@@ -38,15 +39,22 @@ namespace DravoDor.UI.Views.Main
                 }
                 catch (Exception)
                 {
-                    var position = await Geolocation.GetLastKnownLocationAsync();
-
-                    // With no last known location, the stored coordinates stay as they were and no
-                    // PositionChanged is sent.
-                    if (position != null)
+                    try
                     {
-                        DravoDor.Helper.Settings.Current.Latitude = position.Latitude;
-                        DravoDor.Helper.Settings.Current.Longitude = position.Longitude;
-                        MessagingService.Current.SendMessage("PositionChanged");
+                        var position = await Geolocation.GetLastKnownLocationAsync();
+
+                        // With no last known location, the stored coordinates stay as they were and no
+                        // PositionChanged is sent.
+                        if (position != null)
+                        {
+                            DravoDor.Helper.Settings.Current.Latitude = position.Latitude;
+                            DravoDor.Helper.Settings.Current.Longitude = position.Longitude;
+                            MessagingService.Current.SendMessage("PositionChanged");
+                        }
+                    }
+                    catch (Exception)
+                    {
+                        // Without location rights or service the stored coordinates stay as they were.
                     }
                 }
 

@@ -46,7 +46,7 @@ namespace DravoDor.UI.Views.Startup
 			{
 				IsBusy = true;
 
-				var client = new HttpClient();
+				using var client = new HttpClient();
 				// A response larger than 256000 bytes fails while being read. It lands in the
 				// catch below and leaves the settings unchanged.
 				client.MaxResponseContentBufferSize = 256000;
