@@ -44,20 +44,15 @@ public class Req
         return r;
     }
 
-    static readonly Regex Pair = new(@"""(\w+)""\s*:\s*""(.*?)""(?=\s*(?:,\s*""\w+""\s*:|\}\s*$))", RegexOptions.Singleline);
-
-    /// <summary>reqdata is JSON; the app builds most of it by string concatenation without escaping, so a quote
-    /// typed by the user breaks it: then the "key":"value" pairs are picked out one by one.</summary>
+    /// <summary>reqdata is JSON; one that does not parse gives no fields, as a JSON server would take none of it.</summary>
     void AddReqdata(string s)
     {
         try
         {
             foreach (var p in JObject.Parse(s).Properties())
                 v[p.Name] = p.Value is JValue jv ? Convert.ToString(jv.Value, CultureInfo.InvariantCulture) ?? "" : p.Value.ToString(Formatting.None);
-            return;
         }
         catch (JsonException) { }
-        foreach (Match m in Pair.Matches(s)) v[m.Groups[1].Value] = m.Groups[2].Value;
     }
 }
 

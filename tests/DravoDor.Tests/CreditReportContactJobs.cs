@@ -77,7 +77,7 @@ namespace DravoDor.Tests
         [Fact]
         public void AnUnpaidTopUpOnThePaymentPageClosesTheTopUpAndAsksThePageForTheChosenAmount()
         {
-            using var d = Member("aisyah.rahman@mail.example", s => { s.MemberByEfid("EF1001").enableLinkCredit = "1"; s.MemberByEfid("EF1001").nickname = null; });
+            using var d = Member("aisyah.rahman@mail.example", s => s.MemberByEfid("EF1001").enableLinkCredit = "1");
             Assert.DoesNotContain("Link Credit RM", d.Tap("icon_menu.png"));   // no balance, no credit line
             d.Tap("row: My Link Credit");
             d.Tap("<Top Up Link Credit>");

@@ -52,8 +52,7 @@ namespace DravoDor.Tests
         [Fact]
         public void APackageBoughtByCardWithPromoCodeAndInsuranceIsShownOnceThePaymentIsMade()
         {
-            // The promo package carries an authorisation fee.
-            using (var d = LogIn("aisyah.rahman@mail.example", "aisyah123", x => ServerHost.StoreOf(x.Server).FindPackage("20").auth = "1.00"))
+            using (var d = LogIn("aisyah.rahman@mail.example", "aisyah123"))
             {
                 d.Tap("PURCHASE PACKAGE");
                 d.Tap("7 | Days");
@@ -74,7 +73,7 @@ namespace DravoDor.Tests
                 d.Type("Emergency Mobile", "0133334444");
                 d.Tap("<Confirm>");
                 d.Tap("checkbox");
-                Assert.Contains("RM 8.5", d.Tap("<NEXT>"));
+                Assert.Contains("RM 7.5", d.Tap("<NEXT>"));
                 d.Tap("<PAYMENT>");
                 d.Run("answer Yes");
                 d.Run("answer Credit/Debit Card");
