@@ -1,5 +1,5 @@
 // Stand-in for the app's backend: the records it keeps in memory, read from the data file at start.
-// Field names and casing follow the app's model classes (002_DravoDor/src Models/, UI/Models/, ...Info.cs),
+// Field names and casing follow the app's model classes (DravoDor/src Models/, UI/Models/, ...Info.cs),
 // so a record serialises straight into a reply; every scalar the app reads is a string.
 using Newtonsoft.Json;
 
