@@ -6,11 +6,11 @@ using Xamarin.Forms.Xaml;
 namespace DravoDor.Views.MyPackages {
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class PackageDetail : ContentPage {
-        PackagyDetailViewModel vm = null;
+        PackageDetailViewModel vm = null;
         public PackageDetail(string pid, string isactive, string mTitle = "", bool showBar = true, bool showClose = false) {
             InitializeComponent();
 
-            BindingContext = vm = new PackagyDetailViewModel(this.Navigation, pid, isactive);
+            BindingContext = vm = new PackageDetailViewModel(this.Navigation, pid, isactive);
 
             if (mTitle != "")
                 Title = mTitle;

@@ -18,7 +18,7 @@ namespace DravoDor.Views.MyPackages
     /// View model for one rider package: loads its details, clears it after confirmation, and opens
     /// the rides made with it.
     /// </summary>
-    public class PackagyDetailViewModel : BaseViewModel
+    public class PackageDetailViewModel : BaseViewModel
     {
         public string IsActive { get; set; }
         public string PackageId { set; get; }
@@ -33,7 +33,7 @@ namespace DravoDor.Views.MyPackages
         /// </summary>
         public ICommand LoadPOSTCommand => loadPostCommand ?? (loadPostCommand = new Command(async p => await ExecutePostAsync()));
 
-        public PackagyDetailViewModel(INavigation n, string Pid, string isactive) : base(n)
+        public PackageDetailViewModel(INavigation n, string Pid, string isactive) : base(n)
         {
             PackageId = Pid;
             IsActive = isactive;
