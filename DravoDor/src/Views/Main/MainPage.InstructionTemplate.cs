@@ -49,7 +49,7 @@ namespace DravoDor.Views.Main
                     TextColor = Color.FromHex("#222222"),
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
-                    FontFamily = Device.RuntimePlatform == Device.Android ? "Wavehaus-128Bold.otf#Wavehaus-128Bold" : null
+                    FontFamily = AndroidFont(BoldFont)
                 };
                 Grid.SetRow(lblTitle, 1);
                 lblTitle.SetBinding(Label.TextProperty, "InstructionTitle");
@@ -62,7 +62,7 @@ namespace DravoDor.Views.Main
                     TextColor = Color.FromHex("#44B5BA"),
                     HorizontalOptions = LayoutOptions.Center,
                     VerticalOptions = LayoutOptions.CenterAndExpand,
-                    FontFamily = Device.RuntimePlatform == Device.Android ? "Wavehaus-66Book.otf#Wavehaus-66Book" : null
+                    FontFamily = AndroidFont(BookFont)
                 };
                 Grid.SetRow(lblInstruction, 2);
                 lblInstruction.SetBinding(Label.TextProperty, "Instruction");

@@ -42,7 +42,7 @@ namespace DravoDor.Views.Main
             BindingContext = vm = new MainPageViewModel(Navigation);
 
             NavigationPage.SetHasNavigationBar(this, false);
-            ToolbarItem tii = new ToolbarItem
+            ToolbarItem tiStations = new ToolbarItem
             {
                 Text = "List Stations",
                 Command = new Command(async () =>
@@ -52,23 +52,23 @@ namespace DravoDor.Views.Main
                 })
             };
 
-            ToolbarItem tiHistory = new ToolbarItem
+            ToolbarItem tiLinkPrivileges = new ToolbarItem
             {
                 Text = "Link Privileges",
                 Command = new Command(async () =>
                 {
-                    ElneTorNavigationPage StationList = new ElneTorNavigationPage(new LPList(vm.AllLP, Settings.Current.Latitude, Settings.Current.Longitude, "Link Privileges List", true,true));
-                    await Navigation.PushModalAsync(StationList);
+                    ElneTorNavigationPage LinkPrivilegesList = new ElneTorNavigationPage(new LPList(vm.AllLP, Settings.Current.Latitude, Settings.Current.Longitude, "Link Privileges List", true,true));
+                    await Navigation.PushModalAsync(LinkPrivilegesList);
                 })
             };
 
-            this.ToolbarItems.Add(tii);
-            this.ToolbarItems.Add(tiHistory);
+            this.ToolbarItems.Add(tiStations);
+            this.ToolbarItems.Add(tiLinkPrivileges);
 
             if (Device.OS != TargetPlatform.iOS)
             {
-                tii.Icon = "Station_legend_40x40.png";
-                tiHistory.Icon = "LinkPrivilege_legend_40x40.png";
+                tiStations.Icon = "Station_legend_40x40.png";
+                tiLinkPrivileges.Icon = "LinkPrivilege_legend_40x40.png";
             }
 
             // Opening view before any location arrives, at a 0.3 mile radius; every later move
@@ -90,8 +90,8 @@ namespace DravoDor.Views.Main
             MessagingService.Current.Unsubscribe("ShowLPList");
             MessagingService.Current.Subscribe("ShowLPList", async (m) =>
             {
-                ElneTorNavigationPage StationList = new ElneTorNavigationPage(new LPList(vm.AllLP, Settings.Current.Latitude, Settings.Current.Longitude, "Link Privileges List",true,true));
-                await Navigation.PushModalAsync(StationList);
+                ElneTorNavigationPage LinkPrivilegesList = new ElneTorNavigationPage(new LPList(vm.AllLP, Settings.Current.Latitude, Settings.Current.Longitude, "Link Privileges List",true,true));
+                await Navigation.PushModalAsync(LinkPrivilegesList);
             });
 
             MessagingService.Current.Unsubscribe<Position>("GoToLocation");
@@ -131,7 +131,7 @@ namespace DravoDor.Views.Main
                     // The non-iOS address carries a "MyLocation|" prefix, and the Tag always does,
                     // so the pin kind can be read back from the text; iOS shows the bare address.
                     string strAddress = "MyLocation|" + Settings.Current.CurrentAddress;
-                    if (Device.RuntimePlatform == "iOS")
+                    if (Device.RuntimePlatform == Device.iOS)
                     {
                         strAddress = Settings.Current.CurrentAddress;
                     }
@@ -210,7 +210,7 @@ namespace DravoDor.Views.Main
                         // On non-iOS the Address carries "Station|bikes|capacity|volt" for
                         // parsing, while iOS shows readable text; Tag always keeps the pipe form.
                         string strAdress = "Station|" + station.availbike + "|" + station.capacity + "|" + station.volt;
-                        if (Device.RuntimePlatform == "iOS")
+                        if (Device.RuntimePlatform == Device.iOS)
                             strAdress = "Dock: " + station.capacity + "  Bike: " + station.availbike;
                         // Only stations whose volt value is above 0.5 get a pin. A volt, lat or
                         // lng value that cannot be parsed throws here and stops the rebuild,
@@ -265,7 +265,7 @@ namespace DravoDor.Views.Main
                     foreach (StationDetail station in vm.AllStations)
                     {
                         string strAdress = "Station|" + station.availbike + "|" + station.capacity + "|" + station.volt;
-                        if (Device.RuntimePlatform == "iOS")
+                        if (Device.RuntimePlatform == Device.iOS)
                             strAdress = "Dock: " + station.capacity + "  Bike: " + station.availbike;
                         if (double.Parse(station.volt, culture) > 0.5)
                         {
@@ -401,7 +401,7 @@ namespace DravoDor.Views.Main
                     foreach (StationDetail station in vm.AllStations)
                     {
                         string strAdress = "Station|" + station.availbike + "|" + station.capacity + "|" + station.volt;
-                        if (Device.RuntimePlatform == "iOS")
+                        if (Device.RuntimePlatform == Device.iOS)
                             strAdress = "Dock: " + station.capacity + "  Bike: " + station.availbike;
                         if (double.Parse(station.volt, culture) > 0.5)
                         {
@@ -446,7 +446,7 @@ namespace DravoDor.Views.Main
                         // The non-iOS Address uses "LP|address|promotion"; iOS shows only the
                         // promotion text.
                         string strAdress = "LP|" + lpdetail.address + "|" + lpdetail.promotion;
-                        if (Device.RuntimePlatform == "iOS")
+                        if (Device.RuntimePlatform == Device.iOS)
                             strAdress = lpdetail.promotion;
                         var pin = new CustomPin
                         {

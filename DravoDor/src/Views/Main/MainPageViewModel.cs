@@ -52,10 +52,10 @@ namespace DravoDor.Views.Main
             set => SetProperty(ref _AdImageURL, value);
         }
 
-        public string AdImageMoreURL
+        public string AdMoreURL
         {
-            get => _AdImageMoreURL;
-            set => SetProperty(ref _AdImageMoreURL, value);
+            get => _AdMoreURL;
+            set => SetProperty(ref _AdMoreURL, value);
         }
 
         public string AdTitle
@@ -141,8 +141,7 @@ namespace DravoDor.Views.Main
         {
             get
             {
-                var value = !HasActiveRide;
-                return value;
+                return !HasActiveRide;
             }
             set => SetProperty(ref _HasNotActiveRide, value);
         }
@@ -319,7 +318,7 @@ namespace DravoDor.Views.Main
 
         #region backing fields
         public string _AdImageURL = null;
-        public string _AdImageMoreURL = "https://www.cycleshare.example";
+        public string _AdMoreURL = "https://www.cycleshare.example";
         public string _AdTitle = "";
         public string _AdAction = "";
         public string _AdDescription = "";
@@ -351,7 +350,6 @@ namespace DravoDor.Views.Main
 
         public async Task<bool> ExecutePostMyProfileAsync(bool force = false)
         {
-            if (IsBusy) { }
             try
             {
                 IsBusy = true;
@@ -573,7 +571,6 @@ namespace DravoDor.Views.Main
 
         public async Task<bool> ExecutePostRideStatusAsync(bool showBusy = true)
         {
-            if (IsBusy) { }
             try
             {
                 if(showBusy)
@@ -601,15 +598,13 @@ namespace DravoDor.Views.Main
                     if (response.IsSuccessStatusCode)
                     {
                         var content = await response.Content.ReadAsStringAsync();
-                        ActiveRide jsonData = JsonConvert.DeserializeObject<ActiveRide>(content);
+                        ActiveRideInfo jsonData = JsonConvert.DeserializeObject<ActiveRideInfo>(content);
                         if (jsonData.code == "0")
                         {
                             HasActivePackage = true;
                             string bikeNo = jsonData.resdata.c_bikeno;
-                            string rideStart = jsonData.resdata.c_opentime;
-                            DateTime dtStart = DateTime.Parse(rideStart);
-                            DateTime dtNow = DateTime.Now;
-                            double Diff = dtNow.Subtract(dtStart).TotalMinutes;
+                            DateTime dtStart = DateTime.Parse(jsonData.resdata.c_opentime);
+                            double Diff = DateTime.Now.Subtract(dtStart).TotalMinutes;
                             CurrentBikeDuration = Math.Round(Diff, 0).ToString() + " Mins";
                             CurrentBikeNo = "PG" + bikeNo;
                             HasActiveRide = true;
@@ -825,7 +820,7 @@ namespace DravoDor.Views.Main
         ICommand loadAdCommand;
         public ICommand LoadAdCommand => loadAdCommand ?? (loadAdCommand = new Command(async (f) => await ExecuteAdAsync(f as string)));
 
-        async Task<bool> ExecuteAdAsync(string QR)
+        async Task<bool> ExecuteAdAsync(string parameter)
         {
             try
             {
@@ -850,7 +845,7 @@ namespace DravoDor.Views.Main
                             AdDescription = jsonData.description;
                             AdAction = jsonData.action;
                             AdImageURL = jsonData.imageurl;
-                            _AdImageMoreURL = jsonData.url;
+                            _AdMoreURL = jsonData.url;
                             if (AdImageURL != "")
                             {
                                 AdVisible = true;
@@ -899,7 +894,7 @@ namespace DravoDor.Views.Main
                     {
 
                         AdVisible = false;
-                        ElneTorNavigationPage Website = new ElneTorNavigationPage(new BrowserPage("Website", AdImageMoreURL));
+                        ElneTorNavigationPage Website = new ElneTorNavigationPage(new BrowserPage("Website", AdMoreURL));
                         await Navigation.PushModalAsync(Website);
                     }
                     break;
@@ -995,10 +990,7 @@ namespace DravoDor.Views.Main
                 HttpClient clientLocation = new HttpClient();
                 clientLocation.MaxResponseContentBufferSize = 256000;
 
-                string strArea = "";
-
-                strArea = Helper.Settings.Current.Latitude.ToString()+","+Helper.Settings.Current.Longitude.ToString();
-                URL = URL + strArea;
+                URL = URL + Helper.Settings.Current.Latitude.ToString()+","+Helper.Settings.Current.Longitude.ToString();
                 URL = URL + "&key=YOUR_GOOGLE_MAPS_API_KEY";
 
                 Uri uri = new Uri(string.Format(URL, string.Empty));
@@ -1015,18 +1007,18 @@ namespace DravoDor.Views.Main
                             GoogleGeoCodeResponse g = JsonConvert.DeserializeObject<GoogleGeoCodeResponse>(content);
                             var addr = g.results[0].address_components;
 
-                            string strAddr1 = "";
-                            string strAddr2 = "";
+                            string strFullAddress = "";
+                            string strLocality = "";
                             foreach (var a in addr)
                             {
                                 if(a.types[0] == "route")
                                 {
-                                    strAddr1 = a.long_name;
+                                    strFullAddress = a.long_name;
                                 }
                                 if (a.types[0] == "locality")
                                 {
-                                    strAddr2 = a.long_name;
-                                    strAddr1 = strAddr1 + ", " + a.long_name;
+                                    strLocality = a.long_name;
+                                    strFullAddress = strFullAddress + ", " + a.long_name;
                                 }
                                 if (a.types[0] == "country")
                                 {
@@ -1038,19 +1030,18 @@ namespace DravoDor.Views.Main
                                 }
                                 if (a.types[0] == "postal_code")
                                 {
-                                    string strPoscode = a.long_name;
-                                    Helper.Settings.Current.Poscode = strPoscode;
-                                    strAddr1 = strAddr1 + ", " + a.long_name;
+                                    Helper.Settings.Current.Poscode = a.long_name;
+                                    strFullAddress = strFullAddress + ", " + a.long_name;
                                 }
                                 if (a.types[0] == "street_number")
                                 {
                                     string StreetNumber = a.long_name;
-                                    strAddr1 = strAddr1 + ", " + a.long_name;
+                                    strFullAddress = strFullAddress + ", " + a.long_name;
                                 }
                             }
 
-                            Helper.Settings.Current.CurrentAddress = strAddr2;
-                            Helper.Settings.Current.CurrentFullAddress = strAddr1;
+                            Helper.Settings.Current.CurrentAddress = strLocality;
+                            Helper.Settings.Current.CurrentFullAddress = strFullAddress;
 
                         }
                         catch (Exception ex)

@@ -43,20 +43,20 @@ namespace DravoDor.Views.Main
                 LinkCreditCaption = new Random().Next(60000).ToString();
             });
 
-            ObservableCollection<MasterPageItem> _temp = new ObservableCollection<MasterPageItem>();
+            ObservableCollection<MasterPageItem> menuItems = new ObservableCollection<MasterPageItem>();
 
-            _temp.Add(new MasterPageItem() { Title = "Home", IconSource = "Home.png" });
-            _temp.Add(new MasterPageItem() { Title = "Buy Package", IconSource = "HomeBuyPackage.png" });
-            _temp.Add(new MasterPageItem() { Title = "All Stations", IconSource = "HomeAllStation.png" });
-            _temp.Add(new MasterPageItem() { Title = "Link Privileges", IconSource = "HomeLinkPrivilege.png" });
-            _temp.Add(new MasterPageItem() { Title = "Package History", IconSource = "HomePackageHistory.png" });
-            _temp.Add(new MasterPageItem() { Title = "Ride History", IconSource = "HomeRideHistory.png" });
-            _temp.Add(new MasterPageItem() { Title = "My Profile", IconSource = "HomeProfile.png" });
-            _temp.Add(new MasterPageItem() { Title = "How It Works", IconSource = "HomeHowitwork.png" });
-            _temp.Add(new MasterPageItem() { Title = "Contact Us", IconSource = "HomeContactus.png" });
-            _temp.Add(new MasterPageItem() { Title = "Logout", IconSource = "HomeLogout.png" });
+            menuItems.Add(new MasterPageItem() { Title = "Home", IconSource = "Home.png" });
+            menuItems.Add(new MasterPageItem() { Title = "Buy Package", IconSource = "HomeBuyPackage.png" });
+            menuItems.Add(new MasterPageItem() { Title = "All Stations", IconSource = "HomeAllStation.png" });
+            menuItems.Add(new MasterPageItem() { Title = "Link Privileges", IconSource = "HomeLinkPrivilege.png" });
+            menuItems.Add(new MasterPageItem() { Title = "Package History", IconSource = "HomePackageHistory.png" });
+            menuItems.Add(new MasterPageItem() { Title = "Ride History", IconSource = "HomeRideHistory.png" });
+            menuItems.Add(new MasterPageItem() { Title = "My Profile", IconSource = "HomeProfile.png" });
+            menuItems.Add(new MasterPageItem() { Title = "How It Works", IconSource = "HomeHowitwork.png" });
+            menuItems.Add(new MasterPageItem() { Title = "Contact Us", IconSource = "HomeContactus.png" });
+            menuItems.Add(new MasterPageItem() { Title = "Logout", IconSource = "HomeLogout.png" });
 
-            MenuItems = _temp;
+            MenuItems = menuItems;
 
             FormsToolkit.MessagingService.Current.Unsubscribe("EnableLinkCredit");
             FormsToolkit.MessagingService.Current.Subscribe("EnableLinkCredit", (s) =>
@@ -75,25 +75,25 @@ namespace DravoDor.Views.Main
 
                 if (!isExist)
                 {
-                    // _temp is the same instance as MenuItems, so Clear and Add raise
+                    // menuItems is the same instance as MenuItems, so Clear and Add raise
                     // collection-changed events on the bound list. The rebuild always starts from
                     // the base entries, so it drops a "My Family Members" entry added earlier.
-                    _temp.Clear();
-                    _temp.Add(new MasterPageItem() { Title = "Home", IconSource = "Home.png" });
-                    _temp.Add(new MasterPageItem() { Title = "Buy Package", IconSource = "HomeBuyPackage.png" });
-                    _temp.Add(new MasterPageItem() { Title = "My Link Credit", IconSource = "HomeBuyPackage.png" });
-                    _temp.Add(new MasterPageItem() { Title = "All Stations", IconSource = "HomeAllStation.png" });
-                    _temp.Add(new MasterPageItem() { Title = "Link Privileges", IconSource = "HomeLinkPrivilege.png" });
-                    _temp.Add(new MasterPageItem() { Title = "Package History", IconSource = "HomePackageHistory.png" });
-                    _temp.Add(new MasterPageItem() { Title = "Ride History", IconSource = "HomeRideHistory.png" });
-                    _temp.Add(new MasterPageItem() { Title = "My Profile", IconSource = "HomeProfile.png" });
-                    _temp.Add(new MasterPageItem() { Title = "How It Works", IconSource = "HomeHowitwork.png" });
-                    _temp.Add(new MasterPageItem() { Title = "Contact Us", IconSource = "HomeContactus.png" });
-                    _temp.Add(new MasterPageItem() { Title = "Logout", IconSource = "HomeLogout.png" });
+                    menuItems.Clear();
+                    menuItems.Add(new MasterPageItem() { Title = "Home", IconSource = "Home.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "Buy Package", IconSource = "HomeBuyPackage.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "My Link Credit", IconSource = "HomeBuyPackage.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "All Stations", IconSource = "HomeAllStation.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "Link Privileges", IconSource = "HomeLinkPrivilege.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "Package History", IconSource = "HomePackageHistory.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "Ride History", IconSource = "HomeRideHistory.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "My Profile", IconSource = "HomeProfile.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "How It Works", IconSource = "HomeHowitwork.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "Contact Us", IconSource = "HomeContactus.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "Logout", IconSource = "HomeLogout.png" });
 
                     // This is the same reference, so SetProperty raises nothing here; the
                     // collection's own events have already refreshed the list.
-                    MenuItems = _temp;
+                    MenuItems = menuItems;
                 }
             });
 
@@ -117,20 +117,20 @@ namespace DravoDor.Views.Main
                     // The rebuild always starts from the base entries, so it drops a "My Link
                     // Credit" entry added earlier. Only one of the two extra entries is present at
                     // a time.
-                    _temp.Clear();
-                    _temp.Add(new MasterPageItem() { Title = "Home", IconSource = "Home.png" });
-                    _temp.Add(new MasterPageItem() { Title = "Buy Package", IconSource = "HomeBuyPackage.png" });
-                    _temp.Add(new MasterPageItem() { Title = "My Family Members", IconSource = "HomeBuyPackage.png" });
-                    _temp.Add(new MasterPageItem() { Title = "All Stations", IconSource = "HomeAllStation.png" });
-                    _temp.Add(new MasterPageItem() { Title = "Link Privileges", IconSource = "HomeLinkPrivilege.png" });
-                    _temp.Add(new MasterPageItem() { Title = "Package History", IconSource = "HomePackageHistory.png" });
-                    _temp.Add(new MasterPageItem() { Title = "Ride History", IconSource = "HomeRideHistory.png" });
-                    _temp.Add(new MasterPageItem() { Title = "My Profile", IconSource = "HomeProfile.png" });
-                    _temp.Add(new MasterPageItem() { Title = "How It Works", IconSource = "HomeHowitwork.png" });
-                    _temp.Add(new MasterPageItem() { Title = "Contact Us", IconSource = "HomeContactus.png" });
-                    _temp.Add(new MasterPageItem() { Title = "Logout", IconSource = "HomeLogout.png" });
+                    menuItems.Clear();
+                    menuItems.Add(new MasterPageItem() { Title = "Home", IconSource = "Home.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "Buy Package", IconSource = "HomeBuyPackage.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "My Family Members", IconSource = "HomeBuyPackage.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "All Stations", IconSource = "HomeAllStation.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "Link Privileges", IconSource = "HomeLinkPrivilege.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "Package History", IconSource = "HomePackageHistory.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "Ride History", IconSource = "HomeRideHistory.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "My Profile", IconSource = "HomeProfile.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "How It Works", IconSource = "HomeHowitwork.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "Contact Us", IconSource = "HomeContactus.png" });
+                    menuItems.Add(new MasterPageItem() { Title = "Logout", IconSource = "HomeLogout.png" });
 
-                    MenuItems = _temp;
+                    MenuItems = menuItems;
                 }
             });
         }
@@ -157,15 +157,7 @@ namespace DravoDor.Views.Main
                     // An empty stored image falls back to the default avatar URL.
                     if (_userimage == "")
                     {
-                        var url = "";
-                        if (url == "")
-                        {
-                            return Helper.Settings.ServerUrl + "/uploads/system/user_default.png";
-                        }
-                        else
-                        {
-                            return url;
-                        }
+                        return Helper.Settings.ServerUrl + "/uploads/system/user_default.png";
                     }
                     else
                     {
@@ -227,7 +219,7 @@ namespace DravoDor.Views.Main
 
         string _ElneTorCredit;
 
-        string _ElnetorCreditCaption = "";
+        string _LinkCreditCaption = "";
 
         public string LinkCreditCaption
         {
@@ -248,7 +240,7 @@ namespace DravoDor.Views.Main
             {
                 // The stored value is never read back, because the getter computes the caption.
                 // Setting it raises the change notification.
-                SetProperty(ref _ElnetorCreditCaption, value);
+                SetProperty(ref _LinkCreditCaption, value);
             }
         }
 
