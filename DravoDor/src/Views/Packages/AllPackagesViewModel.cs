@@ -519,13 +519,13 @@ namespace DravoDor.Views.Packages
         public string PaymentOrderId { get; set; }
         public string PaymentStage { get; set; } = "";
 
-        private ObservableCollection<PackageDetail> _avalablePackageDetail = null;
+        private ObservableCollection<PackageDetail> _AvailablePackages = null;
         public ObservableCollection<PackageDetail> AvailablePackages
         {
-            get { return _avalablePackageDetail; }
+            get { return _AvailablePackages; }
             set
             {
-                SetProperty(ref _avalablePackageDetail, value);
+                SetProperty(ref _AvailablePackages, value);
             }
 
         }
@@ -1714,8 +1714,7 @@ namespace DravoDor.Views.Packages
 
                     hasPromoCode = true; 
 
-                    Terms Packageterms = new Terms(this, "ElneTor Terms", "PackageTerms", Settings.ServerUrl + "/public/packageagreement.html", true, true);
-                    await Navigation.PushAsync(Packageterms);
+                    await Navigation.PushAsync(new Terms(this, "ElneTor Terms", "PackageTerms", Settings.ServerUrl + "/public/packageagreement.html", true, true));
 
                     break;
 
@@ -1730,8 +1729,7 @@ namespace DravoDor.Views.Packages
                     { 
                         hasPromoCode = false;
 
-                        Terms Packageterms2 = new Terms(this, "ElneTor Terms", "PackageTerms", Settings.ServerUrl + "/public/packageagreement.html", true, true);
-                        await Navigation.PushAsync(Packageterms2);
+                        await Navigation.PushAsync(new Terms(this, "ElneTor Terms", "PackageTerms", Settings.ServerUrl + "/public/packageagreement.html", true, true));
 
                     }
 

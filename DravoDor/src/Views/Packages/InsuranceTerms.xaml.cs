@@ -63,15 +63,15 @@ namespace DravoDor.Views.Packages
             // without a navigation bar.
             if (showClose && showBar)
             {
-                ToolbarItem toolbarItem; ToolbarItem item;
-                ToolbarItems.Add(item=toolbarItem = new ToolbarItem { Text="Cancel",
+                ToolbarItem item = new ToolbarItem { Text="Cancel",
                     Command=new Command(async () => {
 
                         // Closes by popping a modal page, so this assumes the page was pushed
                         // modally.
                         await this.Navigation.PopModalAsync();
                     })
-                });
+                };
+                ToolbarItems.Add(item);
 
                 // On iOS the item keeps only its Cancel text; other platforms also get the close
                 // icon.

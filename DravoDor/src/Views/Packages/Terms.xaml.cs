@@ -34,7 +34,7 @@ namespace DravoDor.Views.Packages
             // items appear in that bar.
             if (showClose && showBar)
             {
-                ToolbarItem itemGo = new ToolbarItem
+                ToolbarItem closeItem = new ToolbarItem
                 {
                     Text = "Cancel",
                     Command = new Command(async () =>
@@ -45,7 +45,7 @@ namespace DravoDor.Views.Packages
                     })
                 };
 
-                this.ToolbarItems.Add(itemGo);
+                this.ToolbarItems.Add(closeItem);
 
                 // On iOS the item shows its "Cancel" text; other platforms show the close icon.
                 if (Device.OS == TargetPlatform.iOS)
@@ -54,7 +54,7 @@ namespace DravoDor.Views.Packages
                 }
                 else
                 {
-                    itemGo.Icon = "toolbar_close.png";
+                    closeItem.Icon = "toolbar_close.png";
                 }
             }
 
