@@ -152,7 +152,7 @@ namespace DravoDor.Helper
         /// Static, so it is evaluated once when the type initializes. The default is 30 days before
         /// that moment, not 30 days before each read.
         /// </summary>
-        private static readonly string LastSyncAddressDefault = DateTime.Now.AddDays(-30).ToString();
+        private static readonly string LastSyncLocationDefault = DateTime.Now.AddDays(-30).ToString();
 
 
 
@@ -165,15 +165,15 @@ namespace DravoDor.Helper
         {
             get
             {
-                string LastSyncAdd = AppSettings.GetValueOrDefault<string>(LastSyncLocationKey, LastSyncAddressDefault);
+                string lastSync = AppSettings.GetValueOrDefault<string>(LastSyncLocationKey, LastSyncLocationDefault);
 
                 // Throws FormatException if the stored text does not parse in the current culture.
-                return DateTime.Parse(LastSyncAdd);
+                return DateTime.Parse(lastSync);
             }
             set
             {
-                string LastSyncAdd = value.ToString();
-                if (AppSettings.AddOrUpdateValue<string>(LastSyncLocationKey, LastSyncAdd)) OnPropertyChanged();
+                string lastSync = value.ToString();
+                if (AppSettings.AddOrUpdateValue<string>(LastSyncLocationKey, lastSync)) OnPropertyChanged();
             }
         }
 
@@ -711,7 +711,7 @@ namespace DravoDor.Helper
                     if (response.IsSuccessStatusCode)
                     {
                         var content = await response.Content.ReadAsStringAsync();
-                        var jsonData = JsonConvert.DeserializeObject<ActiveRide>(content);
+                        var jsonData = JsonConvert.DeserializeObject<ActiveRideInfo>(content);
 
 
                         // "0" means a ride is still active. Any other code completes the ride

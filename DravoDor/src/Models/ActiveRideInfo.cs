@@ -3,7 +3,7 @@ namespace DravoDor.Models
     /// <summary>
     /// Service reply for the rider's current ride; code, msg and debugmsg wrap the resdata payload.
     /// </summary>
-    public class ActiveRide : BaseDataObject
+    public class ActiveRideInfo : BaseDataObject
     {
         public string code { get; set; }
 
@@ -11,10 +11,10 @@ namespace DravoDor.Models
 
         public string debugmsg { get; set; }
 
-        public RideDetail resdata { get; set; }
+        public ActiveRideDetail resdata { get; set; }
     }
 
-    public class RideDetail : BaseDataObject
+    public class ActiveRideDetail : BaseDataObject
     {
         public string c_id { get; set; }
         public string c_orderno { get; set; }
