@@ -59,7 +59,7 @@ namespace DravoDor.Views.Account
             base.OnAppearing();
         }
 
-        async void bax()
+        async void ClosePage()
         {
             //Pop the current modal page
             await Navigation.PopModalAsync();         

@@ -10,8 +10,6 @@ namespace DravoDor.Views.Login
         ForgotPasswordViewModel vm = null;
         public ForgotPassword(string mTitle = "", bool showBar = true, bool showClose = false)
         {
-            vm = null;
-
             InitializeComponent();
             // The XAML bindings Username, ItemTap and IsBusy use this view model.
             BindingContext = vm = new ForgotPasswordViewModel(Navigation);
@@ -35,7 +33,7 @@ namespace DravoDor.Views.Login
                 ToolbarItems.Add(tbItem);
                 // iOS shows the text label; other platforms also get the close icon.
                 if (Device.OS != TargetPlatform.iOS)
-                    tbItem.Icon = (FileImageSource)"toolbar_close.png";
+                    tbItem.Icon = "toolbar_close.png";
             }
         }
     }

@@ -51,7 +51,7 @@ namespace DravoDor.Views.Ride
         {
             // Subscribed here and removed in OnDisappearing, so returning from the detail modal
             // does not attach a second handler.
-            ListViewAllRides.ItemSelected += ListViewAllPackages_ItemSelected;
+            ListViewAllRides.ItemSelected += ListViewAllRides_ItemSelected;
 
             // Rides load only on first appearance; later appearances keep the list until
             // pull-to-refresh.
@@ -72,7 +72,7 @@ namespace DravoDor.Views.Ride
 
         protected override void OnDisappearing()
         {
-            ListViewAllRides.ItemSelected -= ListViewAllPackages_ItemSelected;
+            ListViewAllRides.ItemSelected -= ListViewAllRides_ItemSelected;
             base.OnDisappearing();
         }
 
@@ -84,18 +84,18 @@ namespace DravoDor.Views.Ride
             return true;
         }
 
-        async void ListViewAllPackages_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        async void ListViewAllRides_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
-            var mPackage = (e.SelectedItem as MyRideDetail);
+            var mRide = (e.SelectedItem as MyRideDetail);
             // Clearing the selection raises ItemSelected again with a null item, which the null
             // check below ignores; it also lets the same row be tapped again.
             ListViewAllRides.SelectedItem = null;
-            if (mPackage != null)
+            if (mRide != null)
             {
                 if (Settings.Current.Email.IndexOf("ixranix.com") >= 0 || Settings.Current.Email.IndexOf("elnetor.com") >= 0)
                 {
-	                ElneTorNavigationPage packageDetail = new ElneTorNavigationPage(new RideDetail(vm, mPackage, "Ride Detail"));
-	                await Navigation.PushModalAsync(packageDetail);
+	                ElneTorNavigationPage rideDetail = new ElneTorNavigationPage(new RideDetail(vm, mRide, "Ride Detail"));
+	                await Navigation.PushModalAsync(rideDetail);
                 }
             }
         }

@@ -99,7 +99,7 @@ namespace DravoDor.Views.Ride
             base.OnDisappearing();
         }
 
-        async void sp()
+        async void ClosePage()
         {
             await Navigation.PopModalAsync();
         }

@@ -41,7 +41,7 @@ namespace DravoDor.Views.Startup
 			}
 		}
 
-		async void mg()
+		async void ClosePage()
 		{
 			await Navigation.PopModalAsync();
 		}

@@ -9,8 +9,6 @@ namespace DravoDor.Views.Startup
 	{
 		#region constructor
 
-			/// Model: AllResult
-
 		public ObservableCollection<MainTutorial> AllResult
 		{
 			get { return mAllResult; }

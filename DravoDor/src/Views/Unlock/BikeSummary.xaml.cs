@@ -29,13 +29,13 @@ namespace DravoDor.Views.Unlock
             if (showClose && showBar)
             {
                 // close button
-                var hotScanner = new ToolbarItem { Text = "Cancel" };
-                hotScanner.Command = new Command(async () => { await Navigation.PopModalAsync(); });
-                this.ToolbarItems.Add(hotScanner);
+                var closeItem = new ToolbarItem { Text = "Cancel" };
+                closeItem.Command = new Command(async () => { await Navigation.PopModalAsync(); });
+                this.ToolbarItems.Add(closeItem);
 
                 // iOS shows the Cancel text only; other platforms also get an icon.
                 if (Device.OS != TargetPlatform.iOS)
-                    hotScanner.Icon = "toolbar_close.png";
+                    closeItem.Icon = "toolbar_close.png";
 
             }
         }

@@ -29,15 +29,15 @@ namespace DravoDor.UI.Views.Account
 			if (showClose && showBar)
 			{
 
-				ToolbarItem implement = new ToolbarItem
+				ToolbarItem cancelItem = new ToolbarItem
 				{
 					Text = "Cancel",
 					Command = new Command( async () => await Navigation.PopModalAsync())
 				};
-				ToolbarItems.Add(implement);
+				ToolbarItems.Add(cancelItem);
 
 				if (Device.OS != TargetPlatform.iOS)
-					implement.Icon = "toolbar_close.png";
+					cancelItem.Icon = "toolbar_close.png";
 			}
 
 			ListViewMore.ItemSelected += async (sender, e) =>

@@ -20,13 +20,13 @@ namespace DravoDor.UI.Views.Account
 
         public ObservableCollection<MyAccountItem> AccountMore
         {
-            get { return _listMoreAppSetting; }
+            get { return _AccountMore; }
             set
             {
-                SetProperty(ref _listMoreAppSetting, value);
+                SetProperty(ref _AccountMore, value);
             }
         }
-        ObservableCollection<MyAccountItem> _listMoreAppSetting = null;
+        ObservableCollection<MyAccountItem> _AccountMore = null;
 
         public string CurrentPackage
         {
@@ -130,15 +130,9 @@ namespace DravoDor.UI.Views.Account
                 // catch ends the load with an alert.
                 client.MaxResponseContentBufferSize = 256000;
                 await Task.Delay(200);
-                Uri uri = null;
-                System.Net.Http.FormUrlEncodedContent contentPost = null;
-
-
-
-
                 // The request body is form-encoded, and reqdata is a JSON object holding the
                 // stored EFID.
-                contentPost = new System.Net.Http.FormUrlEncodedContent(new[]
+                var contentPost = new System.Net.Http.FormUrlEncodedContent(new[]
                                             {
                     new KeyValuePair<string, string>("pid", "YOUR_PID"),
                     new KeyValuePair<string, string>("pid2", "YOUR_PID"),
@@ -146,11 +140,7 @@ namespace DravoDor.UI.Views.Account
                     new KeyValuePair<string, string>("opentime", "1476253810"),
                     new KeyValuePair<string, string>("reqdata", "{\"efid\":\"" + DravoDor.Helper.Settings.Current.EFID + "\"}")
                                             });
-                uri = new Uri(string.Format(Helper.Settings.ServerUrl + "/api/member/profile", string.Empty));
-
-
-
-
+                Uri uri = new Uri(string.Format(Helper.Settings.ServerUrl + "/api/member/profile", string.Empty));
 
                 // Request and parse errors stop here with an alert. The finally block still
                 // clears IsBusy.

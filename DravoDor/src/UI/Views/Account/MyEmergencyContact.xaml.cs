@@ -39,7 +39,7 @@ namespace DravoDor.UI.Views.Account
             }
         }
 
-        async void ItemTap()
+        async void ClosePage()
         {
             await Navigation.PopModalAsync();
         }

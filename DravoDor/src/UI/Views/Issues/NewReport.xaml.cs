@@ -70,7 +70,7 @@ namespace DravoDor.UI.Views.Issues
            
         }
 
-        private async void byy()
+        private async void ClosePage()
         {
            await Navigation.PopModalAsync();
         }

@@ -49,7 +49,7 @@ namespace DravoDor.UI.Views.LinkCredit
         }
 
 
-        async void bno()
+        async void ClosePage()
         {
 
             await Navigation.PopModalAsync();
