@@ -621,12 +621,12 @@ namespace DravoDor.UI.Views.Issues
         /// Returns the image URL from the server, or "" on any failure: an error status, an error
         /// value other than "0", or an exception. Sets IsBusy and clears it when done.
         /// </summary>
-        private async Task<string> UploadImage(Stream Path)
+        private async Task<string> UploadImage(Stream imageStream)
         {
             try
             {
                 IsBusy = true;
-                byte[] data = ReadFully(Path);
+                byte[] data = ReadFully(imageStream);
 
                 using var client = new HttpClient();
                 client.MaxResponseContentBufferSize = 256000;
@@ -651,11 +651,11 @@ namespace DravoDor.UI.Views.Issues
 
                         var responsecontent = await response.Content.ReadAsStringAsync();
 
-                        UploadResponse me1 = JsonConvert.DeserializeObject<UploadResponse>(responsecontent);
+                        UploadResponse uploadReply = JsonConvert.DeserializeObject<UploadResponse>(responsecontent);
 
-                        if (me1.error == "0") // success
+                        if (uploadReply.error == "0") // success
                         {
-                            return me1.image;
+                            return uploadReply.image;
                         }
                         else {
                             return "";                           

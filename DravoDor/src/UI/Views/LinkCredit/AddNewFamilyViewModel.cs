@@ -28,13 +28,13 @@ namespace DravoDor.UI.Views.LinkCredit
         {
         }
 
-        ICommand loadPostMyFamilyPlanCommand;
-        public ICommand LoadPOSTMyFamilyPlanCommand
+        ICommand loadPostAddFamilyMemberCommand;
+        public ICommand LoadPOSTAddFamilyMemberCommand
         {
             get
             {
-                return loadPostMyFamilyPlanCommand ??
-                    (loadPostMyFamilyPlanCommand = new Command(async (f) => await ExecutePostAddFamilyMemberAsync(false)));
+                return loadPostAddFamilyMemberCommand ??
+                    (loadPostAddFamilyMemberCommand = new Command(async (f) => await ExecutePostAddFamilyMemberAsync(false)));
             }
         }
 

@@ -10,7 +10,6 @@ namespace DravoDor.UI.Views.LinkCredit
 
         public MyLinkCredit(string mTitle = "", bool showBar = true, bool showClose = false)
         {
-            vm = null;
             InitializeComponent();
             BindingContext = vm = new MyLinkCreditViewModel(Navigation);
 

@@ -52,37 +52,37 @@ namespace DravoDor.UI.Views.LinkPrivileges
         {
             // Handlers are attached here and removed on disappearing, so each reappearance
             // subscribes only once.
-            ListViewAllStations.ItemTapped += ListViewAllStations_ItemTapped;
-            ListViewAllStations.ItemSelected += ListViewAllStations_ItemSelected;
+            ListViewAllLPs.ItemTapped += ListViewAllLPs_ItemTapped;
+            ListViewAllLPs.ItemSelected += ListViewAllLPs_ItemSelected;
             base.OnAppearing();
         }
 
-        async void ListViewAllStations_ItemSelected(object sender, SelectedItemChangedEventArgs e)
+        async void ListViewAllLPs_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
             // Clearing the selection raises ItemSelected again with a null item, which the null
             // check below skips; it also lets the same row be picked twice.
-            ListViewAllStations.SelectedItem = null;
-            LinkPrivilegesDetail StationInfo = e.SelectedItem as LinkPrivilegesDetail;
-            if (StationInfo != null)
+            ListViewAllLPs.SelectedItem = null;
+            LinkPrivilegesDetail lpDetail = e.SelectedItem as LinkPrivilegesDetail;
+            if (lpDetail != null)
             {
                 // Latitude and longitude must be numeric strings, or Double.Parse throws before
                 // the modal closes.
                 FormsToolkit.MessagingService.Current.SendMessage("GoToLocation", new Xamarin.Forms.Maps.Position(
-                    Double.Parse(StationInfo.latitude, culture), Double.Parse(StationInfo.longitude, culture)));
+                    Double.Parse(lpDetail.latitude, culture), Double.Parse(lpDetail.longitude, culture)));
                 await Navigation.PopModalAsync();
             }
         }
 
         protected override void OnDisappearing()
         {
-            ListViewAllStations.ItemTapped -= ListViewAllStations_ItemTapped;
-            ListViewAllStations.ItemSelected -= ListViewAllStations_ItemSelected;
+            ListViewAllLPs.ItemTapped -= ListViewAllLPs_ItemTapped;
+            ListViewAllLPs.ItemSelected -= ListViewAllLPs_ItemSelected;
             base.OnDisappearing();
         }
 
-        void ListViewAllStations_ItemTapped(object sender, ItemTappedEventArgs e)
+        void ListViewAllLPs_ItemTapped(object sender, ItemTappedEventArgs e)
         {
-            ListViewAllStations.SelectedItem = null;
+            ListViewAllLPs.SelectedItem = null;
         }
 
         async void Cancel_Button()

@@ -42,12 +42,12 @@ namespace DravoDor.UI.Views.Stations
                     // "2.3km". Sorting uses this rounded value.
                     distance = Math.Round(distance, 1);
 
-                    StationInfo _emp = new StationInfo
+                    StationInfo stationItem = new StationInfo
                     {
                         capacity = thisStation.capacity,
                         StationName = thisStation.name,
                         StationCurrentBike = thisStation.availbike ?? "",
-                        StationCurrentEmpty = int.Parse(thisStation.capacity, provider).ToString() ?? "",
+                        StationTotalDocks = int.Parse(thisStation.capacity, provider).ToString() ?? "",
                         StationID = thisStation.StId,
                         StationDistance = distance + "km",
                         Distance = distance,
@@ -55,14 +55,13 @@ namespace DravoDor.UI.Views.Stations
                         lng = thisStation.lng
                     };
 
-                    _items.Add(_emp);
+                    _items.Add(stationItem);
                 }
 
             }
             // OrderBy is stable, so stations with the same rounded distance keep their input
             // order.
-            ObservableCollection<StationInfo> sortedContacts = new System.Collections.ObjectModel.ObservableCollection<StationInfo>(_items.OrderBy(x => x.Distance));
-            StationsList = sortedContacts;
+            StationsList = new System.Collections.ObjectModel.ObservableCollection<StationInfo>(_items.OrderBy(x => x.Distance));
         }
 
 
@@ -96,7 +95,7 @@ namespace DravoDor.UI.Views.Stations
         public string lat { get; set; }
         public string capacity { get; set; }
         public string StationCurrentBike { get; set; }
-        public string StationCurrentEmpty { get; set; }
+        public string StationTotalDocks { get; set; }
         public string StationDistance { get; set; }
         public double Distance { get; set; }
         public string volt { get; set; }
