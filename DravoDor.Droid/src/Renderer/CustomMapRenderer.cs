@@ -143,8 +143,8 @@ namespace DravoDor.Droid.Renderer
                 var textTitle = view.FindViewById<TextView>(Resource.Id.txtTitle);
                 var listLeft = view.FindViewById<TextView>(Resource.Id.lstLeft);
                 var listRight = view.FindViewById<TextView>(Resource.Id.lstRight);
-                var values = view.FindViewById<TextView>(Resource.Id.leftvalues);
-                var values2 = view.FindViewById<TextView>(Resource.Id.rightValues);
+                var leftValues = view.FindViewById<TextView>(Resource.Id.leftvalues);
+                var rightValues = view.FindViewById<TextView>(Resource.Id.rightValues);
 
 
                 // An index or parse failure below is swallowed, so the popup still shows with
@@ -164,12 +164,12 @@ namespace DravoDor.Droid.Renderer
                                 if (listLeft != null)
                                 {
                                     listLeft.Text = "";
-                                    values2.Text = "Station Under Maintenance";
+                                    rightValues.Text = "Station Under Maintenance";
                                 }
                                 if (listRight != null)
                                 {
                                     listRight.Text = "";
-                                    values.Text = "We are sorry for the inconvenience caused.";
+                                    leftValues.Text = "We are sorry for the inconvenience caused.";
                                 }
                             }
                             else
@@ -179,12 +179,12 @@ namespace DravoDor.Droid.Renderer
                                 if (listLeft != null)
                                 {
                                     listLeft.Text = "Total Dock:";
-                                    values2.Text = rt[2];
+                                    rightValues.Text = rt[2];
                                 }
                                 if (listRight != null)
                                 {
                                     listRight.Text = "Available Bike:";
-                                    values.Text = rt[1];
+                                    leftValues.Text = rt[1];
                                 }
                             }
                             break;
@@ -201,12 +201,12 @@ namespace DravoDor.Droid.Renderer
                             {
                                 listLeft.Text = "";
                                 // "Link Privilege: Harbour" becomes "Harbour".
-                                values2.Text = marker.Title.Replace("Link Privilege: ", "");
+                                rightValues.Text = marker.Title.Replace("Link Privilege: ", "");
                             }
                             if (listRight != null)
                             {
                                 listRight.Text = "Promotion:";
-                                values.Text = rt[2];
+                                leftValues.Text = rt[2];
                             }
                             break;
                     }
@@ -250,7 +250,7 @@ namespace DravoDor.Droid.Renderer
                     // generic pin_50X50 icon.
                     string[] rt = pin.Address.Split('|');
                     // The second field is the available bike count that picks the icon.
-                    double station_no = double.Parse(rt[1]);
+                    double availableBikes = double.Parse(rt[1]);
                     double status = double.Parse(rt[3], CultureInfo.InvariantCulture);
 
                     // Same 1.17 maintenance threshold as the popup. Keep both in step.
@@ -262,7 +262,7 @@ namespace DravoDor.Droid.Renderer
                     {
                         // Only whole counts 0–20 match. Fractional values or counts above 20 set
                         // no icon, so Google Maps draws its default marker.
-                        switch (station_no)
+                        switch (availableBikes)
                         {
                             case 0:
                                 marker.SetIcon(BitmapDescriptorFactory.FromResource(Resource.Drawable.pin_50X50_1));
